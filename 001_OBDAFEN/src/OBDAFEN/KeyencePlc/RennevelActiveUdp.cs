@@ -73,7 +73,7 @@ namespace OBDAFEN.KeyencePlc
     public class UpperLink
     {
         vmKeyenceClient Client;
-        ActiveTcpMelsec TheTcp { get; set; }
+        ResponseNormalizer TheTcp { get; set; }
 
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace OBDAFEN.KeyencePlc
         public UpperLink(vmKeyenceClient client)
         {
             Client = client;
-            this.TheTcp = new ActiveTcpMelsec();
+            this.TheTcp = new ResponseNormalizer();
         }
 
         internal string WriteBoolean(string type, int addr, object objvals)

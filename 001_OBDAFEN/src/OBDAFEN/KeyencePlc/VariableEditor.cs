@@ -277,10 +277,10 @@ namespace OBDAFEN.KeyencePlc
                     continue;
                 if (!_Variables.ContainsKey(Name))
                 {
-                    // The Variable is built from one colon-joined string in grid column order,
-                    // e.g. "D:100:Temp:Short:NA:1".
-                    Variable Var = new Variable(Device + ":" + Start + ":" + Name + ":"
-                           + Type + ":" + BitAddr + ":" + Size);
+                    // The Variable is built from one comma-joined string in grid column order,
+                    // e.g. "D,100,Temp,Int16,NA,1".
+                    Variable Var = new Variable(Device + "," + Start + "," + Name + ","
+                           + Type + "," + BitAddr + "," + Size);
                     // writeCount takes the grid row index, so the first data row gets 1, and
                     // skipped rows leave gaps.
                     Var.writeCount = i;
@@ -495,11 +495,11 @@ namespace OBDAFEN.KeyencePlc
                             _editor.cmbAreaType.StandardValues = new string[] { "Bit" };
                             break;
                         case "W":
-                            DataTypes = new string[] { "Bit", "Short", "Real", "UString",  "LString"};
+                            DataTypes = new string[] { "Bit", "Int16", "Float", "String" };
                             _editor.cmbAreaType.StandardValues = DataTypes;
                             break;
                         case "D":
-                            DataTypes = new string[] { "Bit", "Short", "Real", "UString", "LString" };
+                            DataTypes = new string[] { "Bit", "Int16", "Float", "String" };
                             _editor.cmbAreaType.StandardValues = DataTypes;
                             break;
                         default:

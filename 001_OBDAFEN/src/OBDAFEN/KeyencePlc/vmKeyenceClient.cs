@@ -853,6 +853,7 @@ namespace OBDAFEN.KeyencePlc
 				variableGrid[row,0] = new SourceGrid.Cells.Cell("",typeof(string));
 				variableGrid[row,0].Value=v.Name;
 				variableGrid[row,0].AddController(aga);
+				variableGrid[row,0].AddController(cellContextMenu);
 
 				variableGrid[row, 1] = new SourceGrid.Cells.Cell("",typeof(string));
 				switch (v.Type) {
@@ -869,10 +870,12 @@ namespace OBDAFEN.KeyencePlc
 						break;
 				}
 				variableGrid[row,1].AddController(aga);
+				variableGrid[row,1].AddController(cellContextMenu);
 
 				variableGrid[row,2] = new SourceGrid.Cells.Cell("",typeof(string));
 				variableGrid[row,2].Editor.EnableEdit=false;
 				variableGrid[row,2].AddController(aga);
+				variableGrid[row,2].AddController(cellContextMenu);
 			}	
 			// The button text follows the current link state.
 			if (IsConnected)
@@ -917,6 +920,7 @@ namespace OBDAFEN.KeyencePlc
 								));
 				// Writes queued before the connection existed are dropped.
 				SetVariables.Clear();
+				if (onLineStateChanged != null) onLineStateChanged(this, new vmTcpIpNotifyEventArgs());
 				return true;
 			}
 			return false;
@@ -936,6 +940,7 @@ namespace OBDAFEN.KeyencePlc
 			
 			// In simulation the client is never closed.
 			if (!Simulate && _tcpclient != null)_tcpclient.Close();
+			if (onLineStateChanged != null) onLineStateChanged(this, new vmTcpIpNotifyEventArgs());
 			
 			if (!this.Disposing && this.IsHandleCreated){
 				BeginInvoke(new Action(()=>{
@@ -1263,7 +1268,7 @@ namespace OBDAFEN.KeyencePlc
 								// In simulation, writes queued by Set stand in for the PLC read.
 								// UpdateVariable returns early and leaves them queued for this
 								// point.
-								if (SetVariables.Count > 0)//需要从SetVariables中获取值(仿真的情况下)
+								if (SetVariables.Count > 0 && SetVariables.Peek().Name == v.Name)//需要从SetVariables中获取值(仿真的情况下)
 									v = SetVariables.Dequeue();//
 							}
 							// In simulation v may be a dequeued copy, so its value is copied back
@@ -1631,6 +1636,7 @@ namespace OBDAFEN.KeyencePlc
 			this.txtCycleTime.Size = new System.Drawing.Size(71, 21);
 			this.txtCycleTime.TabIndex = 8;
 			this.txtCycleTime.Text = "500";
+			this.txtCycleTime.TextChanged += new System.EventHandler(this.txtCycleTime_TextChanged);
 			// 
 			// lblCycleTime
 			// 
@@ -1673,6 +1679,7 @@ namespace OBDAFEN.KeyencePlc
 			this.txtIpAddr.Size = new System.Drawing.Size(99, 21);
 			this.txtIpAddr.TabIndex = 2;
 			this.txtIpAddr.Text = "192.168.0.10";
+			this.txtIpAddr.TextChanged += new System.EventHandler(this.txtIpAddr_TextChanged);
 			// 
 			// txtPort
 			// 
@@ -1681,6 +1688,8 @@ namespace OBDAFEN.KeyencePlc
 			this.txtPort.Size = new System.Drawing.Size(99, 21);
 			this.txtPort.TabIndex = 3;
 			this.txtPort.Text = "8501";
+			this.txtPort.TextChanged += new System.EventHandler(this.txtPort_TextChanged);
+			this.txtPort.Leave += new System.EventHandler(this.txtPort_Leave);
 			// 
 			// lblIpAddr
 			// 
@@ -1734,6 +1743,7 @@ namespace OBDAFEN.KeyencePlc
 			this.txtMaxLogLines.Size = new System.Drawing.Size(48, 21);
 			this.txtMaxLogLines.TabIndex = 15;
 			this.txtMaxLogLines.Text = "30";
+			this.txtMaxLogLines.TextChanged += new System.EventHandler(this.txtMaxLogLines_TextChanged);
 			// 
 			// lblMaxLogLines
 			// 
@@ -1751,6 +1761,7 @@ namespace OBDAFEN.KeyencePlc
 			this.txtLogPath.Size = new System.Drawing.Size(111, 21);
 			this.txtLogPath.TabIndex = 13;
 			this.txtLogPath.Text = "";
+			this.txtLogPath.TextChanged += new System.EventHandler(this.txtLogPath_TextChanged);
 			// 
 			// lblLogPath
 			// 

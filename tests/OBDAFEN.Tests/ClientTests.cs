@@ -127,7 +127,7 @@ namespace OBDAFEN.Tests
                 Assert.True(Ui.Pump(() => changed != null));
                 Assert.Equal("Temp", Assert.Single(changed).Name);
                 Assert.Equal("42", c.Get("Temp"));
-                c.Stop();
+                Ui.Stop(c);
             }
         }
 
@@ -141,7 +141,7 @@ namespace OBDAFEN.Tests
                 Assert.True(c.Set("B", "5"));
                 Assert.True(Ui.Pump(() => c.Get("B") == "5"));
                 Assert.Equal("", c.Get("A"));
-                c.Stop();
+                Ui.Stop(c);
             }
         }
 
@@ -154,7 +154,7 @@ namespace OBDAFEN.Tests
                 c.onLineStateChanged = (s, e) => changes++;
                 Assert.True(c.Start());
                 Assert.Equal(1, changes);
-                c.Stop();
+                Ui.Stop(c);
                 Assert.Equal(2, changes);
             }
         }

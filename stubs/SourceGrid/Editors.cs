@@ -16,7 +16,7 @@ namespace SourceGrid.Cells.Editors
 
         public bool EnableEdit { get; set; } = true;
         public EditableMode EditableMode { get; set; } = EditableMode.DoubleClick | EditableMode.AnyKey;
-        public Type ValueType { get; }
+        internal Type ValueType { get; }
         internal abstract Control EditControl { get; }
 
         internal virtual void LoadValue(object value)
@@ -27,7 +27,7 @@ namespace SourceGrid.Cells.Editors
 
         internal virtual bool TryGetValue(out object value) => TryConvert(EditControl.Text, out value);
 
-            internal virtual void TypeKey(char key)
+        internal virtual void TypeKey(char key)
         {
             var box = EditControl as TextBoxBase;
             if (box == null) return;

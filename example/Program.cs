@@ -14,8 +14,8 @@ namespace Example
         static void Main(string[] args)
         {
             Application.EnableVisualStyles();
-            var form = new Form { Text = "Keyence PLC client", ClientSize = new System.Drawing.Size(264, 403) };
-            var keyenceClient1 = new vmKeyenceClient { Name = "keyenceClient1", Dock = DockStyle.Fill };
+            var form = new Form { Text = "Keyence PLC client", AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
+            var keyenceClient1 = new vmKeyenceClient { Name = "keyenceClient1" };
             form.Controls.Add(keyenceClient1);
             keyenceClient1.LoadSettings();
             keyenceClient1.Simulate = args.Contains("--simulate");

@@ -127,7 +127,7 @@ namespace OBDAFEN.Tests
                 Assert.True(Ui.Pump(() => changed != null));
                 Assert.Equal("Temp", Assert.Single(changed).Name);
                 Assert.Equal("42", c.Get("Temp"));
-                Ui.Stop(c);
+                c.Stop();
             }
         }
 
@@ -141,22 +141,25 @@ namespace OBDAFEN.Tests
                 Assert.True(c.Set("B", "5"));
                 Assert.True(Ui.Pump(() => c.Get("B") == "5"));
                 Assert.Equal("", c.Get("A"));
-                Ui.Stop(c);
+                c.Stop();
             }
         }
 
         [Fact]
-        public void LineStateChangesOnStartAndStop()
+        public void LineStateChangesOnStartAndStopEndsThePolling()
         {
-            using (var c = new vmKeyenceClient { Simulate = true })
-            {
-                int changes = 0;
-                c.onLineStateChanged = (s, e) => changes++;
-                Assert.True(c.Start());
-                Assert.Equal(1, changes);
-                Ui.Stop(c);
-                Assert.Equal(2, changes);
-            }
+            var c = new vmKeyenceClient { Simulate = true };
+            int changes = 0;
+            c.onLineStateChanged = (s, e) => changes++;
+            Assert.True(c.Start());
+            Assert.Equal(1, changes);
+            // A signal left on the shared end event, as the monitor's exit leaves one, must not
+            // let Stop return while the polling thread lives; a Dispose then would wait forever.
+            Ui.Get<System.Threading.AutoResetEvent>(c, "evEndCheckChannel").Set();
+            c.Stop();
+            Assert.Equal(2, changes);
+            Assert.False(Ui.Get<System.Threading.Thread>(c, "thCheckChannel").IsAlive);
+            c.Dispose();
         }
 
         [Fact]
@@ -166,6 +169,7 @@ namespace OBDAFEN.Tests
             using (Ui.Host(c))
             {
                 Assert.Equal("控件未激活（可能正在使用已超期的临时授权文件）幺半小时后将自动退出", c.ErrMsg);
+                Assert.True(Ui.Get<int>(c, "_intv2reset") < 0);
                 var tabs = Ui.Get<TabControl>(c, "tabControl1");
                 tabs.SelectedTab = Ui.Get<TabPage>(c, "tabAbout");
                 Ui.Pump(100);

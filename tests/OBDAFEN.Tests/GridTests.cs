@@ -70,11 +70,16 @@ namespace OBDAFEN.Tests
         }
 
         [Fact]
-        public void ChoosingWInTheDeviceCellResetsTheTypeAndOffersTheWTypes()
+        public void TheTypeEditorOffersDataTypesAndChoosingWInTheDeviceCellResetsTheType()
         {
             using (var ve = ShownEditor(TwoVariables()))
             {
                 var grid = Ui.Get<Grid>(ve, "grdVariableList");
+                Click(grid, 1, 3, MouseButtons.Left);
+                Assert.Equal(new[] { "Bit", "Int16", "Float", "String" },
+                    Ui.Get<SourceGrid.Cells.Editors.ComboBox>(ve, "cmbAreaType").Control.Items.Cast<string>());
+                Ui.Call(grid, "EndEdit", true);
+                Assert.Equal("Int16", grid[1, 3].Value);
                 Click(grid, 1, 0, MouseButtons.Left);
                 Ui.Get<SourceGrid.Cells.Editors.ComboBox>(ve, "cmbDevice").Control.SelectedItem = "W";
                 Ui.Call(grid, "EndEdit", true);

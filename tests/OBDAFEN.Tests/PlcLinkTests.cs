@@ -65,7 +65,7 @@ namespace OBDAFEN.Tests
                     peer.ReceiveTimeout = 5000;
                     Assert.True(c.IsConnected);
                     Assert.True(peer.GetStream().Read(new byte[64], 0, 64) > 0);
-                    Ui.Stop(c);
+                    c.Stop();
                     Assert.False(c.IsConnected);
                 }
                 plc.Stop();
@@ -84,7 +84,7 @@ namespace OBDAFEN.Tests
                     Assert.True(c.Start());
                     Assert.True(Ui.Pump(() => c.Get("Temp") != ""));
                     Assert.Equal(reply == "7\r\n" ? "7" : "0", c.Get("Temp"));
-                    Ui.Stop(c);
+                    c.Stop();
                 }
                 plc.Stop();
             }
@@ -110,10 +110,10 @@ namespace OBDAFEN.Tests
             {
                 c.AutoRecover = true;
                 Assert.True(c.Start());
-                Ui.Stop(c);
+                c.Stop();
                 Assert.False(c.IsConnected);
                 Assert.True(Ui.Pump(() => c.IsConnected, 10000));
-                Ui.Stop(c);
+                c.Stop();
             }
             plc.Stop();
         }

@@ -41,17 +41,6 @@ namespace OBDAFEN.Tests
             return f;
         }
 
-        /// <summary>
-        /// Stops the client and waits for its polling thread to end: Stop takes the thread's end
-        /// signal while it may still be alive, and a Dispose then would wait for another one.
-        /// </summary>
-        public static void Stop(OBDAFEN.KeyencePlc.vmKeyenceClient c)
-        {
-            c.Stop();
-            var poll = Get<Thread>(c, "thCheckChannel");
-            if (poll != null) poll.Join(5000);
-        }
-
         public static T Get<T>(object o, string name)
         {
             for (var t = o.GetType(); t != null; t = t.BaseType)

@@ -162,7 +162,7 @@ namespace OBDAFEN.KeyencePlc
             grdVariableList[0, 5] = header;
             grdVariableList[0, 5].View = colHeaderView;
 
-            cmbAreaType.StandardValues = (DeviceTypes);
+            cmbAreaType.StandardValues = new string[] { "Bit", "Int16", "Float", "String" };
             cmbAreaType.EditableMode = EditableMode.DoubleClick | EditableMode.SingleClick | EditableMode.AnyKey | EditableMode.Focus;
             cmbAreaType.Control.DropDownStyle = ComboBoxStyle.DropDownList;
             // BitAddr

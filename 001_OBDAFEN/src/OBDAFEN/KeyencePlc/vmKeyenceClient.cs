@@ -760,7 +760,7 @@ namespace OBDAFEN.KeyencePlc
 			switch (vmPubVarFuncs.IsLegalSoftware(ref cnt)) {
 				case -1:
 					ErrMsg = "控件未激活（可能正在使用已超期的临时授权文件）幺半小时后将自动退出";
-					_intv2reset=1800000;
+					_intv2reset=-1800000;
 					break;
 				case 0:
 					_intv2reset=0;
@@ -934,8 +934,10 @@ namespace OBDAFEN.KeyencePlc
 			if (thCheckChannel!=null && thCheckChannel.IsAlive)
 			{
 				ctsCheckChannel.Cancel();//传送停止指令到线程里
-				// Wait up to 5 s for the polling loop to finish before aborting it.
+				// Wait up to 5 s for the polling loop to finish before aborting it, then for the
+				// thread itself to end, so a Dispose right after finds it gone.
 				if (!evEndCheckChannel.WaitOne(5000)) thCheckChannel.Abort();
+				thCheckChannel.Join();
 			}
 			
 			// In simulation the client is never closed.
@@ -1887,6 +1889,7 @@ namespace OBDAFEN.KeyencePlc
 			// 
 			// picConnectionLed
 			// 
+			this.picConnectionLed.BackColor = System.Drawing.Color.Transparent;
 			this.picConnectionLed.Location = new System.Drawing.Point(95, 12);
 			this.picConnectionLed.Name = "picConnectionLed";
 			this.picConnectionLed.Size = new System.Drawing.Size(20, 20);

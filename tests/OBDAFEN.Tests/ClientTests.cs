@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using OBDAFEN.ActivationControls;
 using OBDAFEN.KeyencePlc;
@@ -84,6 +85,26 @@ namespace OBDAFEN.Tests
                 Assert.EndsWith("b", list.Items[0].ToString());
                 var file = Path.Combine(dir, "logTest_" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
                 Assert.EndsWith("x", File.ReadAllLines(file).Last());
+
+                // A log folder that can't be made is reported in the list, from a worker thread
+                // too; the check is on, as under a debugger.
+                Ui.Get<TabControl>(c, "tabControl1").SelectedTab = Ui.Get<TabPage>(c, "tabLog");
+                c.LogFilePath = "";
+                Ui.Pump(100);
+                Control.CheckForIllegalCrossThreadCalls = true;
+                try
+                {
+                    Exception thrown = null;
+                    var worker = new Thread(() => { try { c.AddLog("y"); } catch (Exception ex) { thrown = ex; } });
+                    worker.Start();
+                    worker.Join();
+                    Assert.Null(thrown);
+                }
+                finally
+                {
+                    Control.CheckForIllegalCrossThreadCalls = false;
+                }
+                Assert.True(Ui.Pump(() => list.Items.Cast<object>().Any(i => i.ToString().Contains("无法创建日志目录"))));
             }
         }
 
@@ -159,7 +180,15 @@ namespace OBDAFEN.Tests
             c.Stop();
             Assert.Equal(2, changes);
             Assert.False(Ui.Get<System.Threading.Thread>(c, "thCheckChannel").IsAlive);
-            c.Dispose();
+
+            // Dispose returns while a Stop on the monitor thread takes the end event's signals.
+            Assert.True(c.Start());
+            var ev = Ui.Get<AutoResetEvent>(c, "evEndCheckChannel");
+            new Thread(() => { while (ev.WaitOne(10000)) { } }) { IsBackground = true }.Start();
+            Thread.Sleep(100);
+            var dispose = new Thread(c.Dispose) { IsBackground = true };
+            dispose.Start();
+            Assert.True(dispose.Join(10000));
         }
 
         [Fact]
@@ -189,18 +218,25 @@ namespace OBDAFEN.Tests
         }
 
         [Fact]
-        public void HexDisplayTurnsTheNamesToHexAndBack()
+        public void HexDisplayTurnsTheValuesToHexAndBackAndKeepsTheNames()
         {
             var c = WithVariables("D,100,Temp,Int16,0,1");
             using (Ui.Host(c))
             {
                 var grid = c.variableGrid;
+                Ui.Get<TabControl>(c, "tabControl1").SelectedTab = Ui.Get<TabPage>(c, "tabTest");
+                c.Simulate = true;
+                c.ShowVariableContent = true;
+                Assert.True(c.Start());
+                Assert.True(c.Set("Temp", "42"));
+                Assert.True(Ui.Pump(() => "42".Equals(grid[1, 2].Value)));
+                c.Stop();
+                Ui.Pump(100);
                 c.ShowContentsInHex = true;
-                Assert.True(Ui.Pump(() => "4E 61 6D 65".Equals(grid[0, 0].Value)));
-                Assert.Equal("54 65 6D 70", grid[1, 0].Value);
+                Assert.True(Ui.Pump(() => "34 32".Equals(grid[1, 2].Value)));
+                Assert.Equal(new object[] { "Name", "Temp" }, new[] { grid[0, 0].Value, grid[1, 0].Value });
                 c.ShowContentsInHex = false;
-                Assert.True(Ui.Pump(() => "Name".Equals(grid[0, 0].Value)));
-                Assert.Equal("Temp", grid[1, 0].Value);
+                Assert.True(Ui.Pump(() => "42".Equals(grid[1, 2].Value)));
             }
         }
     }

@@ -47,34 +47,62 @@ namespace OBDAFEN.Tests
         public void EditorShowsAddsDeletesAndCancels()
         {
             var vars = TwoVariables();
+            var lamp = new Variable("R,0,Lamp,Bit,0,1");
+            vars.Add(lamp.Name, lamp);
             using (var ve = ShownEditor(vars))
             {
                 var grid = Ui.Get<Grid>(ve, "grdVariableList");
-                Assert.Equal(3, grid.RowsCount);
+                Assert.Equal(4, grid.RowsCount);
                 Assert.Equal(new object[] { "Device", "Temp", "Label" }, new[] { grid[0, 0].Value, grid[1, 2].Value, grid[2, 2].Value });
+                // The Bit row's Size is fixed; the String row's before it stays editable.
+                Assert.False(grid[3, 5].Editor.EnableEdit);
+                Assert.True(grid[2, 5].Editor.EnableEdit);
+                // A numeric key that is no ASCII digit is refused.
+                var key = new KeyPressEventArgs('１');
+                Ui.Call(ve, "IchbinSize", null, key);
+                Assert.True(key.Handled);
 
                 Ui.Get<Button>(ve, "btnNew").PerformClick();
-                Assert.Equal(4, grid.RowsCount);
+                Assert.Equal(5, grid.RowsCount);
                 Assert.False(ve.Modified);
 
                 grid.Selection.FocusRow(1);
                 Ui.Get<Button>(ve, "btnDel").PerformClick();
-                Assert.Equal(3, grid.RowsCount);
+                Assert.Equal(4, grid.RowsCount);
                 Assert.Equal("Label", grid[1, 2].Value);
                 Assert.EndsWith("*", ve.Text);
 
+                // Save stops at a duplicated name; Cancel then leaves the variables as they were.
+                grid[3, 0].Value = "D";
+                grid[3, 1].Value = 500;
+                grid[3, 2].Value = "Label";
+                Action closeMessage = null;
+                closeMessage = () =>
+                {
+                    var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != ve && f.Modal);
+                    if (box == null) ve.BeginInvoke(closeMessage); else box.Close();
+                };
+                ve.BeginInvoke(closeMessage);
+                Ui.Get<Button>(ve, "btnSave").PerformClick();
                 Ui.Get<Button>(ve, "btnDelAll").PerformClick();
                 Assert.Equal(DialogResult.Cancel, ve.DialogResult);
-                Assert.Equal(new[] { "Temp", "Label" }, vars.Keys);
+                Assert.Equal(new[] { "Temp", "Label", "Lamp" }, vars.Keys);
+                Assert.Same(lamp, vars["Lamp"]);
             }
         }
 
         [Fact]
         public void TheTypeEditorOffersDataTypesAndChoosingWInTheDeviceCellResetsTheType()
         {
-            using (var ve = ShownEditor(TwoVariables()))
+            var vars = TwoVariables();
+            var lamp = new Variable("R,0,Lamp,Bit,0,1");
+            vars.Add(lamp.Name, lamp);
+            using (var ve = ShownEditor(vars))
             {
                 var grid = Ui.Get<Grid>(ve, "grdVariableList");
+                // Picking a bit address on a Bit row leaves the bit addresses editable.
+                grid[3, 4].Value = "D1";
+                Assert.True(Ui.Get<SourceGrid.Cells.Editors.ComboBox>(ve, "cmbBitAddr").EnableEdit);
                 Click(grid, 1, 3, MouseButtons.Left);
                 Assert.Equal(new[] { "Bit", "Int16", "Float", "String" },
                     Ui.Get<SourceGrid.Cells.Editors.ComboBox>(ve, "cmbAreaType").Control.Items.Cast<string>());

@@ -25,7 +25,7 @@ namespace OBDAFEN.Tests
             Assert.StartsWith("Temp", v.ErrMsg);
             Assert.True(v.ErrMsg.Length > "Temp".Length);
 
-            Assert.Equal(2, new Variable("D,0,b,Bit,0,8").SizeInBytes());
+            Assert.Equal(1, new Variable("D,0,b,Bit,0,8").SizeInBytes());
             Assert.Equal(6, new Variable("D,0,i,Int16,0,3").SizeInBytes());
             Assert.Equal(16, new Variable("D,0,d,Double,0,2").SizeInBytes());
             Assert.Equal(5, new Variable("D,0,s,String,ASCII,10").SizeInBytes("ABC"));
@@ -34,6 +34,19 @@ namespace OBDAFEN.Tests
             Assert.False(new Variable("D,1,a,Int16,0,1,7").Equals(new Variable("D,1,a,Int16,0,1,8")));
 
             Assert.Equal("ABC", new Variable("D,0,s,String,ASCII,3,ABCDE").Value);
+
+            // Every value of an array line is kept.
+            var array = new Variable("D,0,a,Int16,0,3");
+            array.Value = "1,2,3";
+            Assert.True(array.Equals(new Variable("D,0,a,Int16,0,3,1,2,3")));
+
+            // A value never set reads as "" and equals another one never set.
+            Assert.Equal("", new Variable("D,0,b,Bit,0,1").Value);
+            Assert.True(new Variable("D,0,b,Bit,0,1").Equals(new Variable("D,1,c,Bit,0,1")));
+
+            // Byte values are parsed and refused like the other numbers.
+            Assert.Equal("7", new Variable("D,0,n,Byte,0,1,7").Value);
+            Assert.StartsWith("n", new Variable("D,0,n,Byte,0,1,300").ErrMsg);
         }
 
         [Fact]

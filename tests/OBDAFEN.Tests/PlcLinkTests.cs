@@ -1,5 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using OBDAFEN.KeyencePlc;
@@ -68,6 +72,17 @@ namespace OBDAFEN.Tests
                     c.Stop();
                     Assert.False(c.IsConnected);
                 }
+                // The PLC drops the link, and Start is called as AutoRecover calls it: the old
+                // polling thread ends and the old client is closed.
+                Assert.True(c.Start());
+                var polling = Ui.Get<Thread>(c, "thCheckChannel");
+                var client = Ui.Get<IL.TcpCommunicationLib.TcpClient>(c, "_tcpclient");
+                plc.AcceptTcpClient().Close();
+                Assert.True(Ui.Pump(() => !c.IsConnected));
+                Assert.True(c.Start());
+                Assert.False(polling.IsAlive);
+                Assert.True((bool)typeof(IL.TcpCommunicationLib.TcpChannel).GetProperty("IsClosed", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(client));
+                c.Stop();
                 plc.Stop();
                 Assert.False(c.Start());
             }
@@ -88,6 +103,42 @@ namespace OBDAFEN.Tests
                 }
                 plc.Stop();
             }
+        }
+
+        [Fact]
+        public void CommandsAskForEachTypesWidthAndUnicodeTextComesBackWhole()
+        {
+            var plc = Plc("1\r\n");
+            var dir = Path.Combine(Path.GetTempPath(), "obdafen-commands-" + Guid.NewGuid().ToString("N"));
+            using (var c = ClientOf(plc))
+            {
+                c.Name = "commandTest";
+                c.EnableLog = true;
+                c.SaveToLogFile = true;
+                c.LogFilePath = dir;
+                c.Variables.Clear();
+                foreach (var line in new[] { "D,100,Text,String,UNICODE,2", "D,102,Count,UInt16,0,1", "D,104,Ratio,Float,0,1", "R,0,Lamp,Bit,0,1", "D,106,Total,Double,0,1" })
+                {
+                    var v = new Variable(line);
+                    c.Variables.Add(v.Name, v);
+                }
+                Assert.True(c.Start());
+                // One word 0001: the UTF-16 character U+0100, whose first byte is zero.
+                Assert.True(Ui.Pump(() => c.Get("Text") == "\u0100" && c.Get("Count") != ""));
+                Assert.Equal("1", c.Get("Count"));
+                Func<int, string> t = LocalizedStrings.StringTable.Get;
+                Assert.True(c.Set("Lamp", t(146)));
+                Assert.True(Ui.Pump(() => Ui.Get<Queue<Variable>>(c, "SetVariables").Count == 0));
+                c.Stop();
+                var sent = File.ReadAllLines(Path.Combine(dir, "commandTest_" + DateTime.Now.ToString("yyyyMMdd") + ".txt"));
+                foreach (var cmd in new[] {
+                    t(252) + "D104" + t(278),           // one float: one 32-bit value
+                    t(192) + "D106" + t(232) + 2,       // one double: two 32-bit values
+                    t(252) + "R0",                      // one bit: the single read
+                    t(152) + "R0" + t(162) + t(146) })  // one bit written as its table entry
+                    Assert.Contains(sent, l => l.EndsWith("send=>" + cmd + t(186), StringComparison.Ordinal));
+            }
+            plc.Stop();
         }
 
         [Fact]

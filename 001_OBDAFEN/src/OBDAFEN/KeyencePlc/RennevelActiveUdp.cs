@@ -95,10 +95,10 @@ namespace OBDAFEN.KeyencePlc
             }
             string cmd;
             if (boolvals.Length == 1) {
-                // bool.ToString gives "True" or "False" here, while the multi-value form writes
-                // table entries for each value. An empty array falls into the multi-value form
-                // with count 0.
-                cmd = LocalizedStrings.StringTable.Get(152) + type + addr + LocalizedStrings.StringTable.Get(162) + boolvals[0].ToString();
+                // The single value is written as the same table entry the multi-value form
+                // writes for each value. An empty array falls into the multi-value form with
+                // count 0.
+                cmd = LocalizedStrings.StringTable.Get(152) + type + addr + LocalizedStrings.StringTable.Get(162) + (boolvals[0] ? LocalizedStrings.StringTable.Get(146) : LocalizedStrings.StringTable.Get(180));
             } else {
                 cmd = LocalizedStrings.StringTable.Get(168) + type + addr + LocalizedStrings.StringTable.Get(162) + boolvals.Length;
                 foreach (bool b in boolvals) {
@@ -119,7 +119,7 @@ namespace OBDAFEN.KeyencePlc
         {
             string cmd;
             if (size == 1) {
-                cmd = LocalizedStrings.StringTable.Get(192) + type + addr + LocalizedStrings.StringTable.Get(162);
+                cmd = LocalizedStrings.StringTable.Get(252) + type + addr;
             } else {
                 cmd = LocalizedStrings.StringTable.Get(192) + type + addr + LocalizedStrings.StringTable.Get(162) + size;
             }
@@ -442,9 +442,9 @@ namespace OBDAFEN.KeyencePlc
         {
             string cmd;
             if (size == 1) {
-                cmd = LocalizedStrings.StringTable.Get(252) + type + addr + LocalizedStrings.StringTable.Get(262);
+                cmd = LocalizedStrings.StringTable.Get(252) + type + addr + LocalizedStrings.StringTable.Get(278);
             } else {
-                cmd = LocalizedStrings.StringTable.Get(192) + type + addr + LocalizedStrings.StringTable.Get(212) + size;
+                cmd = LocalizedStrings.StringTable.Get(192) + type + addr + LocalizedStrings.StringTable.Get(232) + size;
             }
             cmd += LocalizedStrings.StringTable.Get(186);
 
@@ -470,8 +470,8 @@ namespace OBDAFEN.KeyencePlc
 
         public string ReadDouble(string type, int addr, int size, out object objvals)
         {
-            // Asks for two values per requested double; size 3 requests 6.
-            string cmd = LocalizedStrings.StringTable.Get(192) + type + addr + LocalizedStrings.StringTable.Get(212) + size * 2;
+            // Asks for two 32-bit values per requested double; size 3 requests 6.
+            string cmd = LocalizedStrings.StringTable.Get(192) + type + addr + LocalizedStrings.StringTable.Get(232) + size * 2;
             cmd += LocalizedStrings.StringTable.Get(186);
 
             string raw = ExecuteChecked(cmd);
@@ -522,14 +522,15 @@ namespace OBDAFEN.KeyencePlc
                     ushort v = Convert.ToUInt16(vals[i]);
                     byte lo = (byte)(v & 0xff);
                     byte hi = (byte)((v >> 8) & 0xff);
-                    // Unpacks high byte first, the order WriteString packs, and stops at the first
-                    // zero byte in either half, so the terminator and everything after it are
-                    // dropped.
-                    if (hi == 0) {
+                    // Unpacks high byte first, the order WriteString packs, and stops at the
+                    // terminator, so it and everything after it are dropped: for ASCII the first
+                    // zero byte in either half, for UTF-16 a zero word, as one character's bytes
+                    // may be zero.
+                    if (hi == 0 && (isascii || lo == 0)) {
                         break;
                     }
                     bl.Add(hi);
-                    if (lo == 0) {
+                    if (lo == 0 && isascii) {
                         break;
                     }
                     bl.Add(lo);

@@ -31,8 +31,8 @@ namespace OBDAFEN.KeyencePlc
         {
             InitializeComponent();
             Modified = false;
-            // The caller's dictionary is kept by reference, not copied. Save clears and refills
-            // that same object, and Variables returns it.
+            // The caller's dictionary is kept by reference, not copied. A complete Save clears and
+            // refills that same object, and Variables returns it.
             _Variables = vars;
             txtSize.MinimumValue = 0;
             txtSize.MaximumValue = nMaxCH;
@@ -61,14 +61,15 @@ namespace OBDAFEN.KeyencePlc
                 grdVariableList[rowIndex, 4] = new Cell(V.BitAddr, cmbBitAddr);
                 grdVariableList[rowIndex, 5] = new Cell(V.Size, typeof(int));
 
-                // For Bit rows the Size column shows "NA" and cannot be edited. For types other
-                // than Bit and String, the Size is shown as 1 whatever the stored Size is.
+                // For Bit rows the Size column shows "NA" and cannot be edited; its cell has an
+                // editor of its own, as txtSize serves the String rows. For types other than Bit
+                // and String, the Size is shown as 1 whatever the stored Size is.
                 switch (V.Type)
                 {
                     case Variable.DataType.Bit:
                         // These lines rewrite the header text in row 0, not the data row.
                         grdVariableList[0, 4].Value = "BitAddr";
-                        grdVariableList[rowIndex, 5] = new Cell("NA", txtSize);
+                        grdVariableList[rowIndex, 5] = new Cell("NA", typeof(string));
                         grdVariableList[rowIndex, 5].Editor.EnableEdit = false;
                         break;
                     case Variable.DataType.String:
@@ -258,7 +259,9 @@ namespace OBDAFEN.KeyencePlc
 
         private void OnSaveClicked(object s, EventArgs e)
         {
-            _Variables.Clear();
+            // The rows are gathered apart first, so a Save stopped by a duplicated name leaves the
+            // caller's variables as they were.
+            var rows = new Dictionary<string, Variable>();
             // Rows whose Device, Start or Name is null, or whose Start or Name is empty, are
             // skipped and not saved.
             for (int i = 1; i < grdVariableList.RowsCount; i++)
@@ -275,7 +278,7 @@ namespace OBDAFEN.KeyencePlc
 
                 if (Start == "" || Name == "")
                     continue;
-                if (!_Variables.ContainsKey(Name))
+                if (!rows.ContainsKey(Name))
                 {
                     // The Variable is built from one comma-joined string in grid column order,
                     // e.g. "D,100,Temp,Int16,NA,1".
@@ -284,7 +287,7 @@ namespace OBDAFEN.KeyencePlc
                     // writeCount takes the grid row index, so the first data row gets 1, and
                     // skipped rows leave gaps.
                     Var.writeCount = i;
-                    _Variables.Add(Name, Var);
+                    rows.Add(Name, Var);
                 }
                 else
                 {
@@ -292,14 +295,15 @@ namespace OBDAFEN.KeyencePlc
                     return;
                 }
             }
-            
+            _Variables.Clear();
+            foreach (var row in rows) _Variables.Add(row.Key, row.Value);
             DialogResult = DialogResult.OK;
             Close();
         }
 
         /// <summary>
         /// ControlBox is false, so the title bar has no close button. Cancel leaves the dictionary
-        /// untouched because only Save rewrites it.
+        /// untouched because only a complete Save rewrites it.
         /// </summary>
         void OnCancelClicked(object s, EventArgs e)
         {
@@ -446,8 +450,11 @@ namespace OBDAFEN.KeyencePlc
         {
             string sValue = txtSize.Control.Text;
             bool bKill = Char.IsNumber(e.KeyChar);
+            int n;
+            // A numeric character that is not an ASCII digit, such as a full-width one, does not
+            // parse and is refused.
             if (bKill)
-                bKill = Convert.ToInt32(sValue + e.KeyChar.ToString()) <= 65535;
+                bKill = int.TryParse(sValue + e.KeyChar.ToString(), out n) && n <= 65535;
 
             e.Handled = !((e.KeyChar == (char)Keys.Back) | bKill);
         }
@@ -492,7 +499,8 @@ namespace OBDAFEN.KeyencePlc
                         case "B":
                             // cmbAreaType is one editor shared by all Type cells, so the list set
                             // here applies to every row's Type cell until another Device change.
-                            _editor.cmbAreaType.StandardValues = new string[] { "Bit" };
+                            DataTypes = new string[] { "Bit" };
+                            _editor.cmbAreaType.StandardValues = DataTypes;
                             break;
                         case "W":
                             DataTypes = new string[] { "Bit", "Int16", "Float", "String" };
@@ -506,9 +514,8 @@ namespace OBDAFEN.KeyencePlc
                             break;
                     }
                     _editor.cmbAreaType.Control.DropDownStyle = ComboBoxStyle.DropDownList;
-                    // The Type cell is reset to DataTypes[0]. That is "Bit" for W and D; for the
-                    // bit-only devices and unmatched values, DataTypes stays { "" } and the cell
-                    // becomes empty.
+                    // The Type cell is reset to DataTypes[0]. That is "Bit" for every device; for
+                    // unmatched values, DataTypes stays { "" } and the cell becomes empty.
                     _editor.grdVariableList[pValueChanged.Row, 3] = new Cell(DataTypes[0], _editor.cmbAreaType);
                 }
                 if (sender.Position.Column == 4)     // BitAddr changed
@@ -517,7 +524,8 @@ namespace OBDAFEN.KeyencePlc
                     _editor.grdVariableList[sender.Position.Row, 5] = new Cell("", _editor.cmbBitAddr);
                     _editor.grdVariableList[sender.Position.Row, 5].Value = 0;
 
-                    if (sender.Value.ToString() == "Bit")
+                    // The row's Type decides, as a bit address belongs to Bit rows.
+                    if (_editor.grdVariableList[sender.Position.Row, 3].Value.ToString() == "Bit")
                     {
                         _editor.grdVariableList[sender.Position.Row, 4].Editor.EnableEdit = true;
                         _editor.grdVariableList[sender.Position.Row, 5].Value = 1;

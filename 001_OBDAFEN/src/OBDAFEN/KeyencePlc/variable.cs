@@ -196,10 +196,9 @@ namespace OBDAFEN.KeyencePlc
 		};
 
 		/// <summary>
-		/// rawValue starts as a plain object rather than null, so the getter's null shortcut is not
-		/// taken before a value is set.
+		/// rawValue starts as null, so the getter's null shortcut gives "" before a value is set.
 		/// </summary>
-		internal object rawValue = new object();
+		internal object rawValue = null;
 		internal int sequence = 0;
 		internal string valueText = "";
 		internal int writeCount = 0;
@@ -208,7 +207,8 @@ namespace OBDAFEN.KeyencePlc
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			// Equal values give equal text, so the hash follows Equals.
+			return Value.GetHashCode();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -219,6 +219,9 @@ namespace OBDAFEN.KeyencePlc
 			if (this == var) return true;
 			Variable t = var as Variable;
 			if (t == null) return false;
+			// Two variables whose values were never set are equal; one that was set is not equal
+			// to one that was not.
+			if (rawValue == null || t.rawValue == null) return rawValue == t.rawValue;
 
 			try
 			{
@@ -324,7 +327,8 @@ namespace OBDAFEN.KeyencePlc
 				// false.
 				Console.WriteLine(e.Message);
 			}
-			// Unknown always compares unequal, even with itself through another reference.
+			// Unknown compares unequal once it holds a value, even with itself through another
+			// reference.
 			return false;
 		}
 
@@ -361,8 +365,9 @@ namespace OBDAFEN.KeyencePlc
 			if (int.TryParse(tokens[5], out i)) Size = i;
 
 			// Value is assigned last because parsing depends on Type and, for strings, on Size.
+			// Every field from the seventh on is part of it, as an array value holds commas too.
 			if (tokens.Length > 6 && tokens[6].Length > 0)
-				Value = tokens[6];
+				Value = string.Join(",", tokens, 6, tokens.Length - 6);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -395,9 +400,9 @@ namespace OBDAFEN.KeyencePlc
 			switch (Type)
 			{
 				case DataType.Bit:
-					// Worked numbers: Size 7 gives 1, Size 8 gives 2, Size 16 gives 3, Size 0
-					// gives 1.
-					ret = (Size + 8) / 8;           // 1 byte 단위로 올림
+					// Worked numbers: Size 7 gives 1, Size 8 gives 1, Size 9 gives 2, Size 16
+					// gives 2, Size 0 gives 0.
+					ret = (Size + 7) / 8;           // 1 byte 단위로 올림
 					break;
 				case DataType.Byte:
 					ret = Size;
@@ -456,6 +461,14 @@ namespace OBDAFEN.KeyencePlc
 					}
 
 					o = oc;
+					break;
+				case DataType.Byte:
+					tokens = e.Split(',');
+					Byte[] ba = new Byte[tokens.Length];
+					for (int i = 0; i < tokens.Length; i++)
+						if (Byte.TryParse(tokens[i], out ba[i])) ba[i] = ba[i];
+						else { ErrMsg = LocalizedStrings.StringTable.J7RufLj04B(660) + e; break; }
+					o = ba;
 					break;
 				case DataType.Int16:
 					// An empty input still splits into one empty token, which fails to parse and
@@ -516,8 +529,8 @@ namespace OBDAFEN.KeyencePlc
 					break;
 			}
 
-			// Byte and Unknown have no case here and return null, which the Value getter turns
-			// into an empty string.
+			// Unknown has no case here and returns null, which the Value getter turns into an
+			// empty string.
 			return o;
 		}
 	}

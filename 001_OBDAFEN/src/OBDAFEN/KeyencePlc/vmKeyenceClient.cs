@@ -165,14 +165,15 @@ namespace OBDAFEN.KeyencePlc
 						() =>{
 							// Setting Checked raises chkShowHex_CheckedChanged, which calls this
 							// setter again. This comparison stops that from repeating the
-							// conversion.
+							// conversion. Only the values below the header are converted; the
+							// names stay, as selecting a row reads them.
 							if (chkShowHex.Checked != value){
 								chkShowHex.Checked=value;
-								for(int i=0;i< variableGrid.Rows.Count; i++){
+								for(int i=1;i< variableGrid.Rows.Count; i++){
 									if (value)
-										variableGrid[i,0].Value=(vmPubVarFuncs.StringValuesToHexString(variableGrid[i,0].Value.ToString()));
+										variableGrid[i,2].Value=(vmPubVarFuncs.StringValuesToHexString(variableGrid[i,2].Value.ToString()));
 									else
-										variableGrid[i,0].Value=(vmPubVarFuncs.HexStringValuesToString(variableGrid[i,0].Value.ToString()));
+										variableGrid[i,2].Value=(vmPubVarFuncs.HexStringValuesToString(variableGrid[i,2].Value.ToString()));
 								}
 							}
 						}));
@@ -430,7 +431,7 @@ namespace OBDAFEN.KeyencePlc
 				ErrMsg=newV.ErrMsg;
 				return false;
 			}
-			SetVariables.Enqueue(newV);
+			lock (SetVariables) SetVariables.Enqueue(newV);
 			return true;
 		}
 		#region IDisposeable
@@ -464,7 +465,8 @@ namespace OBDAFEN.KeyencePlc
 				if (!Directory.Exists(_logpath))
 					Directory.CreateDirectory(_logpath);
 			} catch (Exception ex) {
-				lstLog.Items.Add(DateTime.Now.ToString() + " 无法创建日志目录：" + ex.Message);
+				// Posted like AddLog's lines, as this runs on the polling and monitor threads too.
+				if (IsHandleCreated) BeginInvoke(new Action(()=>{ lstLog.Items.Add(DateTime.Now.ToString() + " 无法创建日志目录：" + ex.Message); }));
 				return;
 			}
 			// There is one file per control per day, named from the control Name plus the date as
@@ -899,13 +901,17 @@ namespace OBDAFEN.KeyencePlc
 			int srvport=PortNum;
 			OnReceived = tcpclient_Received;
 			int rs=_idletime, r=_connretries, n=10;
+			// A client left from a failed connect or a dropped link is closed before it is replaced.
+			if (_tcpclient != null) _tcpclient.Close();
 			_tcpclient = new TcpClient(OnReceived,"TCPCLIENT", rs, r, n, rs, 5, 131072, 131072);
 			AttachChannelEvents(_tcpclient);
 			// In simulation Connect is never called. A non-null client alone makes IsConnected
 			// true.
 			if (Simulate || _tcpclient.Connect(srvip, srvport)) {
-				// A fresh token source is needed because the previous Stop may have cancelled the
-				// old one, which would end the new thread at once.
+				// A polling thread left from a dropped link is ended first. A fresh token source is
+				// needed because the previous Stop may have cancelled the old one, which would end
+				// the new thread at once.
+				if (thCheckChannel != null && thCheckChannel.IsAlive) { ctsCheckChannel.Cancel(); thCheckChannel.Join(); }
 				ctsCheckChannel.Dispose();
 				ctsCheckChannel = new CancellationTokenSource();
 				thCheckChannel = new Thread(StartChannel);
@@ -940,8 +946,9 @@ namespace OBDAFEN.KeyencePlc
 				thCheckChannel.Join();
 			}
 			
-			// In simulation the client is never closed.
+			// In simulation the client is never connected, so it is dropped instead of closed.
 			if (!Simulate && _tcpclient != null)_tcpclient.Close();
+			if (Simulate) _tcpclient = null;
 			if (onLineStateChanged != null) onLineStateChanged(this, new vmTcpIpNotifyEventArgs());
 			
 			if (!this.Disposing && this.IsHandleCreated){
@@ -959,15 +966,17 @@ namespace OBDAFEN.KeyencePlc
 		/// </summary>
 		void StopToMonitring()
 		{
+			// Each thread is waited for itself: the end event they share may have gone to a Stop
+			// running on the monitor thread.
 			if (thCheckChannel!=null && thCheckChannel.IsAlive)
 			{
 				ctsCheckChannel.Cancel();
-				evEndCheckChannel.WaitOne();
+				thCheckChannel.Join();
 			}
 			if (MonitoringThread!=null && MonitoringThread.IsAlive)
 			{
 				cancelTokenSource3.Cancel();
-				evEndCheckChannel.WaitOne();
+				MonitoringThread.Join();
 			}
 			if (!Simulate && _tcpclient!=null)_tcpclient.Close();
 		}
@@ -995,7 +1004,7 @@ namespace OBDAFEN.KeyencePlc
 			                              r.Top + r.Height / 2);
 			e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 			e.Graphics.FillEllipse(cgb1, r);
-			e.Graphics.DrawEllipse(new Pen(Color.DarkGray), r);
+			e.Graphics.DrawEllipse(Pens.DarkGray, r);
 			gPath.Dispose();
 			cgb1.Dispose();
 		}
@@ -1253,8 +1262,14 @@ namespace OBDAFEN.KeyencePlc
 									case Variable.DataType.Int16:
 										retstr = upperLink.ReadInt16(v.Device,v.StartAddr, v.Size, out v.rawValue);
 										break;
+									case Variable.DataType.UInt16:
+										retstr = upperLink.ReadUInt16(v.Device,v.StartAddr, v.Size, out v.rawValue);
+										break;
 									case Variable.DataType.Int32:
 										retstr = upperLink.ReadInt32(v.Device,v.StartAddr, v.Size, out v.rawValue);
+										break;
+									case Variable.DataType.UInt32:
+										retstr = upperLink.ReadUInt32(v.Device,v.StartAddr, v.Size, out v.rawValue);
 										break;
 									case Variable.DataType.Float:
 										retstr = upperLink.ReadFloat(v.Device,v.StartAddr, v.Size, out v.rawValue);
@@ -1270,8 +1285,9 @@ namespace OBDAFEN.KeyencePlc
 								// In simulation, writes queued by Set stand in for the PLC read.
 								// UpdateVariable returns early and leaves them queued for this
 								// point.
-								if (SetVariables.Count > 0 && SetVariables.Peek().Name == v.Name)//需要从SetVariables中获取值(仿真的情况下)
-									v = SetVariables.Dequeue();//
+								lock (SetVariables)
+									if (SetVariables.Count > 0 && SetVariables.Peek().Name == v.Name)//需要从SetVariables中获取值(仿真的情况下)
+										v = SetVariables.Dequeue();//
 							}
 							// In simulation v may be a dequeued copy, so its value is copied back
 							// into the dictionary entry.
@@ -1350,12 +1366,12 @@ namespace OBDAFEN.KeyencePlc
 					i--;
 					if (i > 0) continue;
 					// This reloads the countdown for the following reads. With CycleTime 500 it
-					// gives 50 passes of at least 20 ms each.
-					i =_cycletime/10;
+					// gives 25 passes of at least 20 ms each, as for the first read.
+					i =_cycletime/20;
 					ReadVariables();//轮询、接收数值，并触发接收事件
 				}//end of while
-				// This signals Stop and StopToMonitring that the polling loop has ended.
-				// MonitorConnection sets the same event when it exits.
+				// This signals Stop that the polling loop has ended. MonitorConnection sets the
+				// same event when it exits.
 				evEndCheckChannel.Set();
 			}
 

@@ -37,18 +37,17 @@ namespace OBDAFEN.Tests
             return ve;
         }
 
-        static Dictionary<string, Variable> TwoVariables()
+        static Dictionary<string, Variable> EditorVariables()
         {
-            return new[] { "D,100,Temp,Int16,0,1", "D,300,Label,String,ASCII,10" }
+            return new[] { "D,100,Temp,Int16,0,1", "D,300,Label,String,ASCII,10", "R,0,Lamp,Bit,0,1" }
                 .Select(l => new Variable(l)).ToDictionary(v => v.Name);
         }
 
         [Fact]
         public void EditorShowsAddsDeletesAndCancels()
         {
-            var vars = TwoVariables();
-            var lamp = new Variable("R,0,Lamp,Bit,0,1");
-            vars.Add(lamp.Name, lamp);
+            var vars = EditorVariables();
+            var lamp = vars["Lamp"];
             using (var ve = ShownEditor(vars))
             {
                 var grid = Ui.Get<Grid>(ve, "grdVariableList");
@@ -94,10 +93,7 @@ namespace OBDAFEN.Tests
         [Fact]
         public void TheTypeEditorOffersDataTypesAndChoosingWInTheDeviceCellResetsTheType()
         {
-            var vars = TwoVariables();
-            var lamp = new Variable("R,0,Lamp,Bit,0,1");
-            vars.Add(lamp.Name, lamp);
-            using (var ve = ShownEditor(vars))
+            using (var ve = ShownEditor(EditorVariables()))
             {
                 var grid = Ui.Get<Grid>(ve, "grdVariableList");
                 // Picking a bit address on a Bit row leaves the bit addresses editable.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Bfbptd7sO1H5oW3Vdg;
 using Microsoft.VisualStudio.Shell;
 using OBDAFEN.KeyencePlc;
 using Xunit;

@@ -2,28 +2,28 @@ using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
-namespace Bfbptd7sO1H5oW3Vdg
+namespace OBDAFEN.KeyencePlc
 {
     internal class ResponseNormalizer
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public string Normalize(string e)
+        public string Normalize(string reply)
         {
             // Cleared first so a reply kept as primary never leaves the previous call's secondary
             // text behind.
             this.SetSecondaryText("");
             // Stripped before the marker test, so that test sees the reply without this table
             // text.
-            e = e.Replace(LocalizedStrings.StringTable.J7RufLj04B(314), "");
+            reply = reply.Replace(LocalizedStrings.StringTable.J7RufLj04B(314), "");
             // The length check lets an empty reply fall to the else branch instead of indexing;
             // only uppercase 'E' or 'O' count.
-            if (e.Length > 0 && (e[0] == 'E' || e[0] == 'O'))
+            if (reply.Length > 0 && (reply[0] == 'E' || reply[0] == 'O'))
             {
-                this.SetPrimaryText(e);
+                this.SetPrimaryText(reply);
             }
             else
             {
-                this.SetSecondaryText(e);
+                this.SetSecondaryText(reply);
                 // The reply itself stays readable through GetSecondaryText.
                 this.SetPrimaryText(LocalizedStrings.StringTable.J7RufLj04B(204));
             }
@@ -31,7 +31,7 @@ namespace Bfbptd7sO1H5oW3Vdg
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool AreEquivalent(string e, string o)
+        public bool AreEquivalent(string command, string reply)
         {
             return false;
         }
@@ -43,9 +43,9 @@ namespace Bfbptd7sO1H5oW3Vdg
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void SetPrimaryText(string e)
+        private void SetPrimaryText(string text)
         {
-            this.primaryText = e;
+            this.primaryText = text;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -55,9 +55,9 @@ namespace Bfbptd7sO1H5oW3Vdg
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void SetSecondaryText(string e)
+        private void SetSecondaryText(string text)
         {
-            this.secondaryText = e;
+            this.secondaryText = text;
         }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]

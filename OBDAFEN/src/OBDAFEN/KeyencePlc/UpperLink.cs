@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Net.Sockets;
-using Bfbptd7sO1H5oW3Vdg;
 
 
 namespace OBDAFEN.KeyencePlc
@@ -73,7 +72,7 @@ namespace OBDAFEN.KeyencePlc
     public class UpperLink
     {
         vmKeyenceClient Client;
-        ResponseNormalizer TheTcp { get; set; }
+        ResponseNormalizer Normalizer { get; set; }
 
 
         /// <summary>
@@ -82,7 +81,7 @@ namespace OBDAFEN.KeyencePlc
         public UpperLink(vmKeyenceClient client)
         {
             Client = client;
-            this.TheTcp = new ResponseNormalizer();
+            this.Normalizer = new ResponseNormalizer();
         }
 
         internal string WriteBoolean(string type, int addr, object objvals)
@@ -108,7 +107,7 @@ namespace OBDAFEN.KeyencePlc
             cmd += LocalizedStrings.StringTable.Get(186);
 
             string resp = ExecuteChecked(cmd);
-            return TheTcp.Normalize(resp);
+            return Normalizer.Normalize(resp);
         }
 
         /// <summary>
@@ -125,10 +124,10 @@ namespace OBDAFEN.KeyencePlc
             }
             cmd += LocalizedStrings.StringTable.Get(186);
             string raw = ExecuteChecked(cmd);
-            string resp = TheTcp.Normalize(raw);
-            // GetSecondaryText takes no argument, so it relies on state TheTcp keeps from the
+            string resp = Normalizer.Normalize(raw);
+            // GetSecondaryText takes no argument, so it relies on state Normalizer keeps from the
             // reply; it is read right after Normalize of that same reply.
-            string data = TheTcp.GetSecondaryText();
+            string data = Normalizer.GetSecondaryText();
 
             bool[] rv = new bool[size];
             if (data.Length > 0) {
@@ -166,7 +165,7 @@ namespace OBDAFEN.KeyencePlc
             cmd += LocalizedStrings.StringTable.Get(186);
 
             string resp = ExecuteChecked(cmd);
-            return TheTcp.Normalize(resp);
+            return Normalizer.Normalize(resp);
         }
 
         public string WriteInt16(string type, int addr, object objvals)
@@ -187,7 +186,7 @@ namespace OBDAFEN.KeyencePlc
             cmd += LocalizedStrings.StringTable.Get(186);
 
             string resp = ExecuteChecked(cmd);
-            return TheTcp.Normalize(resp);
+            return Normalizer.Normalize(resp);
         }
 
         internal string WriteUInt32(string type, int addr, object objvals)
@@ -208,7 +207,7 @@ namespace OBDAFEN.KeyencePlc
             cmd += LocalizedStrings.StringTable.Get(186);
 
             string resp = ExecuteChecked(cmd);
-            return TheTcp.Normalize(resp);
+            return Normalizer.Normalize(resp);
         }
 
         public string WriteInt32(string type, int addr, object objvals)
@@ -229,7 +228,7 @@ namespace OBDAFEN.KeyencePlc
             cmd += LocalizedStrings.StringTable.Get(186);
 
             string resp = ExecuteChecked(cmd);
-            return TheTcp.Normalize(resp);
+            return Normalizer.Normalize(resp);
         }
 
         public string WriteFloat(string type, int addr, object objvals)
@@ -259,7 +258,7 @@ namespace OBDAFEN.KeyencePlc
             cmd += LocalizedStrings.StringTable.Get(186);
 
             string resp = ExecuteChecked(cmd);
-            return TheTcp.Normalize(resp);
+            return Normalizer.Normalize(resp);
         }
 
         public string WriteDouble(string type, int addr, object objvals)
@@ -287,7 +286,7 @@ namespace OBDAFEN.KeyencePlc
                 cmd += LocalizedStrings.StringTable.Get(186);
 
                 string resp = ExecuteChecked(cmd);
-                return TheTcp.Normalize(resp);
+                return Normalizer.Normalize(resp);
             }
         }
 
@@ -335,7 +334,7 @@ namespace OBDAFEN.KeyencePlc
             cmd += LocalizedStrings.StringTable.Get(186);
 
             string resp = ExecuteChecked(cmd);
-            return TheTcp.Normalize(resp);
+            return Normalizer.Normalize(resp);
         }
 
         public string ReadUInt16(string type, int addr, int size, out object objvals)
@@ -348,8 +347,8 @@ namespace OBDAFEN.KeyencePlc
             }
             cmd += LocalizedStrings.StringTable.Get(186);
             string raw = ExecuteChecked(cmd);
-            string resp = TheTcp.Normalize(raw);
-            string data = TheTcp.GetSecondaryText();
+            string resp = Normalizer.Normalize(raw);
+            string data = Normalizer.GetSecondaryText();
 
             ushort[] rv = new ushort[size];
             if (data.Length > 0) {
@@ -376,9 +375,9 @@ namespace OBDAFEN.KeyencePlc
             cmd += LocalizedStrings.StringTable.Get(186);
 
             string raw = ExecuteChecked(cmd);
-            string resp = TheTcp.Normalize(raw);
+            string resp = Normalizer.Normalize(raw);
 
-            string data = TheTcp.GetSecondaryText();
+            string data = Normalizer.GetSecondaryText();
             short[] rv = new short[size];
             if (data.Length > 0) {
                 string[] vals = data.Split(' ');
@@ -400,8 +399,8 @@ namespace OBDAFEN.KeyencePlc
             }
             cmd += LocalizedStrings.StringTable.Get(186);
             string raw = ExecuteChecked(cmd);
-            string resp = TheTcp.Normalize(raw);
-            string data = TheTcp.GetSecondaryText();
+            string resp = Normalizer.Normalize(raw);
+            string data = Normalizer.GetSecondaryText();
             uint[] rv = new uint[size];
             if (data.Length > 0) {
                 string[] vals = data.Split(' ');
@@ -424,9 +423,9 @@ namespace OBDAFEN.KeyencePlc
             cmd += LocalizedStrings.StringTable.Get(186);
 
             string raw = ExecuteChecked(cmd);
-            string resp = TheTcp.Normalize(raw);
+            string resp = Normalizer.Normalize(raw);
 
-            string data = TheTcp.GetSecondaryText();
+            string data = Normalizer.GetSecondaryText();
             int[] rv = new int[size];
             if (data.Length > 0) {
                 string[] vals = data.Split(' ');
@@ -449,9 +448,9 @@ namespace OBDAFEN.KeyencePlc
             cmd += LocalizedStrings.StringTable.Get(186);
 
             string raw = ExecuteChecked(cmd);
-            string resp = TheTcp.Normalize(raw);
+            string resp = Normalizer.Normalize(raw);
 
-            string data = TheTcp.GetSecondaryText();
+            string data = Normalizer.GetSecondaryText();
             float[] rv = new float[size];
             if (resp == LocalizedStrings.StringTable.Get(204) && data.Length > 0) {
                 string[] vals = data.Split(' ');
@@ -475,9 +474,9 @@ namespace OBDAFEN.KeyencePlc
             cmd += LocalizedStrings.StringTable.Get(186);
 
             string raw = ExecuteChecked(cmd);
-            string resp = TheTcp.Normalize(raw);
+            string resp = Normalizer.Normalize(raw);
 
-            string data = TheTcp.GetSecondaryText();
+            string data = Normalizer.GetSecondaryText();
             double[] rv = new double[size];
             if (resp == LocalizedStrings.StringTable.Get(204)) {
                 if (data.Length > 0) {
@@ -511,9 +510,9 @@ namespace OBDAFEN.KeyencePlc
             cmd += LocalizedStrings.StringTable.Get(186);
 
             string raw = ExecuteChecked(cmd);
-            string resp = TheTcp.Normalize(raw);
+            string resp = Normalizer.Normalize(raw);
 
-            string data = TheTcp.GetSecondaryText();
+            string data = Normalizer.GetSecondaryText();
             string rv = "";
             if (resp == LocalizedStrings.StringTable.Get(204) && data.Length > 0) {
                 string[] vals = data.Split(' ');
@@ -555,7 +554,7 @@ namespace OBDAFEN.KeyencePlc
             string resp = Execute(cmd);
             // The response is returned even when ErrMsg is set. This method never clears ErrMsg,
             // so the last message stays through later successful calls.
-            if (TheTcp.AreEquivalent(cmd, resp))
+            if (Normalizer.AreEquivalent(cmd, resp))
                 Client.ErrMsg = LocalizedStrings.StringTable.Get(294) + resp;
             return resp;
         }

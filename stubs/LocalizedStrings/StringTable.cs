@@ -12,10 +12,5 @@ namespace LocalizedStrings
         {
             return ((char)(0xE000 + id)).ToString();
         }
-
-        public static string J7RufLj04B(int id)
-        {
-            return Get(id);
-        }
     }
 }

@@ -14,7 +14,7 @@ namespace OBDAFEN.KeyencePlc
             this.SetSecondaryText("");
             // Stripped before the marker test, so that test sees the reply without this table
             // text.
-            reply = reply.Replace(LocalizedStrings.StringTable.J7RufLj04B(314), "");
+            reply = reply.Replace(LocalizedStrings.StringTable.Get(314), "");
             // The length check lets an empty reply fall to the else branch instead of indexing;
             // only uppercase 'E' or 'O' count.
             if (reply.Length > 0 && (reply[0] == 'E' || reply[0] == 'O'))
@@ -25,7 +25,7 @@ namespace OBDAFEN.KeyencePlc
             {
                 this.SetSecondaryText(reply);
                 // The reply itself stays readable through GetSecondaryText.
-                this.SetPrimaryText(LocalizedStrings.StringTable.J7RufLj04B(204));
+                this.SetPrimaryText(LocalizedStrings.StringTable.Get(204));
             }
             return this.GetPrimaryText();
         }

@@ -83,10 +83,10 @@ namespace OBDAFEN.KeyencePlc
 								if (arr != null)
 								{
 									for (int i = 0; i < arr.Length; i++)
-										str += LocalizedStrings.StringTable.J7RufLj04B(322) + arr[i].ToString();
+										str += LocalizedStrings.StringTable.Get(322) + arr[i].ToString();
 								}
 							}
-							else str = LocalizedStrings.StringTable.J7RufLj04B(322) + rawValue.ToString();
+							else str = LocalizedStrings.StringTable.Get(322) + rawValue.ToString();
 							break;
 						case DataType.Byte:
 							if (rawValue is Array)
@@ -95,10 +95,10 @@ namespace OBDAFEN.KeyencePlc
 								if (arr != null)
 								{
 									for (int i = 0; i < arr.Length; i++)
-										str += LocalizedStrings.StringTable.J7RufLj04B(322) + arr[i].ToString();
+										str += LocalizedStrings.StringTable.Get(322) + arr[i].ToString();
 								}
 							}
-							else str += LocalizedStrings.StringTable.J7RufLj04B(322) + ((byte)rawValue).ToString();
+							else str += LocalizedStrings.StringTable.Get(322) + ((byte)rawValue).ToString();
 							break;
 						case DataType.Int16:
 							if (rawValue is Array)
@@ -107,10 +107,10 @@ namespace OBDAFEN.KeyencePlc
 								if (arr != null)
 								{
 									for (int i = 0; i < arr.Length; i++)
-										str += LocalizedStrings.StringTable.J7RufLj04B(322) + arr[i].ToString();
+										str += LocalizedStrings.StringTable.Get(322) + arr[i].ToString();
 								}
 							}
-							else str += LocalizedStrings.StringTable.J7RufLj04B(322) + ((Int16)rawValue).ToString();
+							else str += LocalizedStrings.StringTable.Get(322) + ((Int16)rawValue).ToString();
 							break;
 						case DataType.Int32:
 							if (rawValue is Array)
@@ -119,46 +119,46 @@ namespace OBDAFEN.KeyencePlc
 								if (arr != null)
 								{
 									for (int i = 0; i < arr.Length; i++)
-										str += LocalizedStrings.StringTable.J7RufLj04B(322) + arr[i].ToString();
+										str += LocalizedStrings.StringTable.Get(322) + arr[i].ToString();
 								}
 							}
-							else str = LocalizedStrings.StringTable.J7RufLj04B(322) + rawValue.ToString();
+							else str = LocalizedStrings.StringTable.Get(322) + rawValue.ToString();
 							break;
 						case DataType.UInt16:
 							if (rawValue is Array)
 							{
 								UInt16[] arr = rawValue as UInt16[];
 								for (int i = 0; i < arr.Length; i++)
-									str += LocalizedStrings.StringTable.J7RufLj04B(322) + arr[i].ToString();
+									str += LocalizedStrings.StringTable.Get(322) + arr[i].ToString();
 							}
-							else str = LocalizedStrings.StringTable.J7RufLj04B(322) + rawValue.ToString();
+							else str = LocalizedStrings.StringTable.Get(322) + rawValue.ToString();
 							break;
 						case DataType.UInt32:
 							if (rawValue is Array)
 							{
 								UInt32[] arr = rawValue as UInt32[];
 								for (int i = 0; i < arr.Length; i++)
-									str += LocalizedStrings.StringTable.J7RufLj04B(322) + arr[i].ToString();
+									str += LocalizedStrings.StringTable.Get(322) + arr[i].ToString();
 							}
-							else str = LocalizedStrings.StringTable.J7RufLj04B(322) + rawValue.ToString();
+							else str = LocalizedStrings.StringTable.Get(322) + rawValue.ToString();
 							break;
 						case DataType.Float:
 							if (rawValue is Array)
 							{
 								float[] arr = rawValue as float[];
 								for (int i = 0; i < arr.Length; i++)
-									str += LocalizedStrings.StringTable.J7RufLj04B(322) + arr[i].ToString();
+									str += LocalizedStrings.StringTable.Get(322) + arr[i].ToString();
 							}
-							else str = LocalizedStrings.StringTable.J7RufLj04B(322) + rawValue.ToString();
+							else str = LocalizedStrings.StringTable.Get(322) + rawValue.ToString();
 							break;
 						case DataType.Double:
 							if (rawValue is Array)
 							{
 								double[] arr = rawValue as double[];
 								for (int i = 0; i < arr.Length; i++)
-									str += LocalizedStrings.StringTable.J7RufLj04B(322) + arr[i].ToString();
+									str += LocalizedStrings.StringTable.Get(322) + arr[i].ToString();
 							}
-							else str = LocalizedStrings.StringTable.J7RufLj04B(322) + rawValue.ToString();
+							else str = LocalizedStrings.StringTable.Get(322) + rawValue.ToString();
 							break;
 						case DataType.String:
 							// Strings are returned as stored, without the separator trim.
@@ -183,16 +183,16 @@ namespace OBDAFEN.KeyencePlc
 				// rawValue is replaced even when parsing reports an error, holding whatever was
 				// parsed.
 				rawValue = ParseRawValue(value);
-				if (ErrMsg.Length > 0) ErrMsg = Name + LocalizedStrings.StringTable.J7RufLj04B(328) + ErrMsg;
+				if (ErrMsg.Length > 0) ErrMsg = Name + LocalizedStrings.StringTable.Get(328) + ErrMsg;
 			}
 		}
 
 		private Dictionary<string, string> __TypeNames = new Dictionary<string, string>
 		{
-			{ LocalizedStrings.StringTable.J7RufLj04B(334), LocalizedStrings.StringTable.J7RufLj04B(340) }, { LocalizedStrings.StringTable.J7RufLj04B(350), LocalizedStrings.StringTable.J7RufLj04B(356) }, { LocalizedStrings.StringTable.J7RufLj04B(370), LocalizedStrings.StringTable.J7RufLj04B(378) }, { LocalizedStrings.StringTable.J7RufLj04B(396), LocalizedStrings.StringTable.J7RufLj04B(404) },
-			{ LocalizedStrings.StringTable.J7RufLj04B(418), LocalizedStrings.StringTable.J7RufLj04B(426) }, { LocalizedStrings.StringTable.J7RufLj04B(440), LocalizedStrings.StringTable.J7RufLj04B(448) }, { LocalizedStrings.StringTable.J7RufLj04B(462), LocalizedStrings.StringTable.J7RufLj04B(470) }, { LocalizedStrings.StringTable.J7RufLj04B(484), LocalizedStrings.StringTable.J7RufLj04B(492) },
-			{LocalizedStrings.StringTable.J7RufLj04B(510), LocalizedStrings.StringTable.J7RufLj04B(518) }, { LocalizedStrings.StringTable.J7RufLj04B(532), LocalizedStrings.StringTable.J7RufLj04B(518) }, { LocalizedStrings.StringTable.J7RufLj04B(540), LocalizedStrings.StringTable.J7RufLj04B(546) }, { LocalizedStrings.StringTable.J7RufLj04B(560), LocalizedStrings.StringTable.J7RufLj04B(568) },
-			{ LocalizedStrings.StringTable.J7RufLj04B(586), LocalizedStrings.StringTable.J7RufLj04B(592) }, { LocalizedStrings.StringTable.J7RufLj04B(602), LocalizedStrings.StringTable.J7RufLj04B(608) }
+			{ LocalizedStrings.StringTable.Get(334), LocalizedStrings.StringTable.Get(340) }, { LocalizedStrings.StringTable.Get(350), LocalizedStrings.StringTable.Get(356) }, { LocalizedStrings.StringTable.Get(370), LocalizedStrings.StringTable.Get(378) }, { LocalizedStrings.StringTable.Get(396), LocalizedStrings.StringTable.Get(404) },
+			{ LocalizedStrings.StringTable.Get(418), LocalizedStrings.StringTable.Get(426) }, { LocalizedStrings.StringTable.Get(440), LocalizedStrings.StringTable.Get(448) }, { LocalizedStrings.StringTable.Get(462), LocalizedStrings.StringTable.Get(470) }, { LocalizedStrings.StringTable.Get(484), LocalizedStrings.StringTable.Get(492) },
+			{LocalizedStrings.StringTable.Get(510), LocalizedStrings.StringTable.Get(518) }, { LocalizedStrings.StringTable.Get(532), LocalizedStrings.StringTable.Get(518) }, { LocalizedStrings.StringTable.Get(540), LocalizedStrings.StringTable.Get(546) }, { LocalizedStrings.StringTable.Get(560), LocalizedStrings.StringTable.Get(568) },
+			{ LocalizedStrings.StringTable.Get(586), LocalizedStrings.StringTable.Get(592) }, { LocalizedStrings.StringTable.Get(602), LocalizedStrings.StringTable.Get(608) }
 		};
 
 		/// <summary>
@@ -390,7 +390,7 @@ namespace OBDAFEN.KeyencePlc
 		{
 			// Fields are written in the order the string constructor reads them, with BitAddr in
 			// the fifth field and StringType omitted.
-			return Device + LocalizedStrings.StringTable.J7RufLj04B(322) + StartAddr + LocalizedStrings.StringTable.J7RufLj04B(322) + Name + LocalizedStrings.StringTable.J7RufLj04B(322) + Type + LocalizedStrings.StringTable.J7RufLj04B(322) + BitAddr + LocalizedStrings.StringTable.J7RufLj04B(322) + Size + LocalizedStrings.StringTable.J7RufLj04B(322) + Value;
+			return Device + LocalizedStrings.StringTable.Get(322) + StartAddr + LocalizedStrings.StringTable.Get(322) + Name + LocalizedStrings.StringTable.Get(322) + Type + LocalizedStrings.StringTable.Get(322) + BitAddr + LocalizedStrings.StringTable.Get(322) + Size + LocalizedStrings.StringTable.Get(322) + Value;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -453,11 +453,11 @@ namespace OBDAFEN.KeyencePlc
 					for (int i = 0; i < tokens.Length; i++)
 					{
 						string str = tokens[i].ToLower();
-						if (str == LocalizedStrings.StringTable.J7RufLj04B(180) || str == LocalizedStrings.StringTable.J7RufLj04B(618))
+						if (str == LocalizedStrings.StringTable.Get(180) || str == LocalizedStrings.StringTable.Get(618))
 							oc[i] = false;
-						else if (str == LocalizedStrings.StringTable.J7RufLj04B(146) || str == LocalizedStrings.StringTable.J7RufLj04B(632))
+						else if (str == LocalizedStrings.StringTable.Get(146) || str == LocalizedStrings.StringTable.Get(632))
 							oc[i] = true;
-						else ErrMsg = LocalizedStrings.StringTable.J7RufLj04B(644) + e;
+						else ErrMsg = LocalizedStrings.StringTable.Get(644) + e;
 					}
 
 					o = oc;
@@ -467,7 +467,7 @@ namespace OBDAFEN.KeyencePlc
 					Byte[] ba = new Byte[tokens.Length];
 					for (int i = 0; i < tokens.Length; i++)
 						if (Byte.TryParse(tokens[i], out ba[i])) ba[i] = ba[i];
-						else { ErrMsg = LocalizedStrings.StringTable.J7RufLj04B(660) + e; break; }
+						else { ErrMsg = LocalizedStrings.StringTable.Get(660) + e; break; }
 					o = ba;
 					break;
 				case DataType.Int16:
@@ -479,7 +479,7 @@ namespace OBDAFEN.KeyencePlc
 					// element stay 0, but the array is still returned.
 					for (int i = 0; i < tokens.Length; i++)
 						if (Int16.TryParse(tokens[i], out sha[i])) sha[i] = sha[i];
-						else { ErrMsg = LocalizedStrings.StringTable.J7RufLj04B(660) + e; break; }
+						else { ErrMsg = LocalizedStrings.StringTable.Get(660) + e; break; }
 					o = sha;
 					break;
 				case DataType.UInt16:
@@ -487,7 +487,7 @@ namespace OBDAFEN.KeyencePlc
 					UInt16[] usha = new UInt16[tokens.Length];
 					for (int i = 0; i < tokens.Length; i++)
 						if (UInt16.TryParse(tokens[i], out usha[i])) usha[i] = usha[i];
-						else { ErrMsg = LocalizedStrings.StringTable.J7RufLj04B(678); break; }
+						else { ErrMsg = LocalizedStrings.StringTable.Get(678); break; }
 					o = usha;
 					break;
 				case DataType.Int32:
@@ -495,7 +495,7 @@ namespace OBDAFEN.KeyencePlc
 					Int32[] inta = new Int32[tokens.Length];
 					for (int i = 0; i < tokens.Length; i++)
 						if (Int32.TryParse(tokens[i], out inta[i])) inta[i] = inta[i];
-						else { ErrMsg = LocalizedStrings.StringTable.J7RufLj04B(708) + e; break; }
+						else { ErrMsg = LocalizedStrings.StringTable.Get(708) + e; break; }
 					o = inta;
 					break;
 				case DataType.UInt32:
@@ -503,7 +503,7 @@ namespace OBDAFEN.KeyencePlc
 					UInt32[] uinta = new UInt32[tokens.Length];
 					for (int i = 0; i < tokens.Length; i++)
 						if (UInt32.TryParse(tokens[i], out uinta[i])) uinta[i] = uinta[i];
-						else { ErrMsg = LocalizedStrings.StringTable.J7RufLj04B(728) + e; break; }
+						else { ErrMsg = LocalizedStrings.StringTable.Get(728) + e; break; }
 					o = uinta;
 					break;
 				case DataType.Float:
@@ -511,7 +511,7 @@ namespace OBDAFEN.KeyencePlc
 					float[] fa = new float[tokens.Length];
 					for (int i = 0; i < tokens.Length; i++)
 						if (Single.TryParse(tokens[i], out fa[i])) fa[i] = fa[i];
-						else { ErrMsg = LocalizedStrings.StringTable.J7RufLj04B(748) + e; break; }
+						else { ErrMsg = LocalizedStrings.StringTable.Get(748) + e; break; }
 					o = fa;
 					break;
 				case DataType.Double:
@@ -519,7 +519,7 @@ namespace OBDAFEN.KeyencePlc
 					double[] da = new double[tokens.Length];
 					for (int i = 0; i < tokens.Length; i++)
 						if (Double.TryParse(tokens[i], out da[i])) da[i] = da[i];
-						else { ErrMsg = LocalizedStrings.StringTable.J7RufLj04B(770) + e; break; }
+						else { ErrMsg = LocalizedStrings.StringTable.Get(770) + e; break; }
 					o = da;
 					break;
 				// Text longer than Size is cut to Size characters, so Size 0 always stores an

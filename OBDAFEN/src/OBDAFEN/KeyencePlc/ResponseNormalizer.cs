@@ -1,12 +1,9 @@
 using System;
-using System.Diagnostics;
-using System.Runtime.CompilerServices;
 
 namespace OBDAFEN.KeyencePlc
 {
     internal class ResponseNormalizer
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string Normalize(string reply)
         {
             // Cleared first so a reply kept as primary never leaves the previous call's secondary
@@ -30,40 +27,33 @@ namespace OBDAFEN.KeyencePlc
             return this.GetPrimaryText();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool AreEquivalent(string command, string reply)
         {
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetPrimaryText()
         {
             return this.primaryText;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetPrimaryText(string text)
         {
             this.primaryText = text;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetSecondaryText()
         {
             return this.secondaryText;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetSecondaryText(string text)
         {
             this.secondaryText = text;
         }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private string primaryText;
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private string secondaryText;
     }
 }

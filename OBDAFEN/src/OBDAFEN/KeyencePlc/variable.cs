@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 
 namespace OBDAFEN.KeyencePlc
 {
@@ -14,22 +13,22 @@ namespace OBDAFEN.KeyencePlc
 		/// Holds the message from the last Value assignment, prefixed with Name. It is empty after
 		/// a clean parse and null until Value is first set.
 		/// </summary>
-		public string ErrMsg { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string ErrMsg { get; set; }
 
 		/// <summary>
 		/// 변수 이름
 		/// </summary>
-		public string Name { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string Name { get; set; }
 
 		/// <summary>
 		/// 변수의 설명
 		/// </summary>
-		public string Desc { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string Desc { get; set; }
 
 		/// <summary>
 		/// PLC Device 종류
 		/// </summary>
-		public string Device { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string Device { get; set; }
 
 		/// <summary>
 		/// Bit is the first member, so it is the default for any Variable whose type was never set.
@@ -39,35 +38,34 @@ namespace OBDAFEN.KeyencePlc
 		/// <summary>
 		/// 값 타입
 		/// </summary>
-		public DataType Type { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public DataType Type { get; set; }
 
 		/// <summary>
 		/// 시작 주소
 		/// </summary>
-		public int StartAddr { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public int StartAddr { get; set; }
 
 		/// <summary>
 		/// Bit 타입이었을 때 Bit 위치
 		/// </summary>
-		public byte BitAddr { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public byte BitAddr { get; set; }
 
 		public enum StringFormat { NONE, UNICODE, ASCII }
 		/// <summary>
 		/// 스트링일 때 문자 종류
 		/// </summary>
-		public StringFormat StringType { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public StringFormat StringType { get; set; }
 
 		/// <summary>
 		/// 크기 (Bit 타입일 때는 Bit 개수. UInt 타입일때는 Int형 개수)
 		/// </summary>
-		public int Size { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public int Size { get; set; }
 
 		/// <summary>
 		/// 값 스트링
 		/// </summary>
 		public string Value
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				string str = "";
@@ -175,7 +173,6 @@ namespace OBDAFEN.KeyencePlc
 				// removed here.
 				return str.Length > 0 ? str.Substring(1) : "";
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				// ErrMsg is cleared first so that the check below reflects only this parse.
@@ -204,14 +201,12 @@ namespace OBDAFEN.KeyencePlc
 		internal int writeCount = 0;
 		internal byte[] buffer;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override int GetHashCode()
 		{
 			// Equal values give equal text, so the hash follows Equals.
 			return Value.GetHashCode();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override bool Equals(object var)
 		{
 			// Only rawValue is compared, interpreted by this instance's Type. The other side's
@@ -332,7 +327,6 @@ namespace OBDAFEN.KeyencePlc
 			return false;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Variable(string value)
 		{
 			// 변수 생성시에는 Bit Type이 아닌 이상 BitAddr을 0으로 한다.
@@ -370,7 +364,6 @@ namespace OBDAFEN.KeyencePlc
 				Value = string.Join(",", tokens, 6, tokens.Length - 6);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Variable(Variable var)
 		{
 			Device = var.Device;
@@ -385,7 +378,6 @@ namespace OBDAFEN.KeyencePlc
 			rawValue = var.rawValue;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override String ToString()
 		{
 			// Fields are written in the order the string constructor reads them, with BitAddr in
@@ -393,7 +385,6 @@ namespace OBDAFEN.KeyencePlc
 			return Device + LocalizedStrings.StringTable.Get(322) + StartAddr + LocalizedStrings.StringTable.Get(322) + Name + LocalizedStrings.StringTable.Get(322) + Type + LocalizedStrings.StringTable.Get(322) + BitAddr + LocalizedStrings.StringTable.Get(322) + Size + LocalizedStrings.StringTable.Get(322) + Value;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public int SizeInBytes(string value = "")
 		{
 			int ret = 1;
@@ -436,8 +427,7 @@ namespace OBDAFEN.KeyencePlc
 			return ret;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal object ParseRawValue(string e)
+		internal object ParseRawValue(string text)
 		{
 			object o = null;
 			string[] tokens;
@@ -445,7 +435,7 @@ namespace OBDAFEN.KeyencePlc
 			switch (Type)
 			{
 				case DataType.Bit:
-					tokens = e.Split(',');
+					tokens = text.Split(',');
 					// A Bit token that is not recognised stays false and does not stop the loop,
 					// so later tokens are still read.
 					bool[] oc = new bool[tokens.Length];
@@ -457,75 +447,68 @@ namespace OBDAFEN.KeyencePlc
 							oc[i] = false;
 						else if (str == LocalizedStrings.StringTable.Get(146) || str == LocalizedStrings.StringTable.Get(632))
 							oc[i] = true;
-						else ErrMsg = LocalizedStrings.StringTable.Get(644) + e;
+						else ErrMsg = LocalizedStrings.StringTable.Get(644) + text;
 					}
 
 					o = oc;
 					break;
 				case DataType.Byte:
-					tokens = e.Split(',');
+					tokens = text.Split(',');
 					Byte[] ba = new Byte[tokens.Length];
 					for (int i = 0; i < tokens.Length; i++)
-						if (Byte.TryParse(tokens[i], out ba[i])) ba[i] = ba[i];
-						else { ErrMsg = LocalizedStrings.StringTable.Get(660) + e; break; }
+						if (!Byte.TryParse(tokens[i], out ba[i])) { ErrMsg = LocalizedStrings.StringTable.Get(660) + text; break; }
 					o = ba;
 					break;
 				case DataType.Int16:
 					// An empty input still splits into one empty token, which fails to parse and
 					// sets ErrMsg.
-					tokens = e.Split(',');
+					tokens = text.Split(',');
 					Int16[] sha = new Int16[tokens.Length];
 					// The first bad token sets ErrMsg and ends the loop, so it and every later
 					// element stay 0, but the array is still returned.
 					for (int i = 0; i < tokens.Length; i++)
-						if (Int16.TryParse(tokens[i], out sha[i])) sha[i] = sha[i];
-						else { ErrMsg = LocalizedStrings.StringTable.Get(660) + e; break; }
+						if (!Int16.TryParse(tokens[i], out sha[i])) { ErrMsg = LocalizedStrings.StringTable.Get(660) + text; break; }
 					o = sha;
 					break;
 				case DataType.UInt16:
-					tokens = e.Split(',');
+					tokens = text.Split(',');
 					UInt16[] usha = new UInt16[tokens.Length];
 					for (int i = 0; i < tokens.Length; i++)
-						if (UInt16.TryParse(tokens[i], out usha[i])) usha[i] = usha[i];
-						else { ErrMsg = LocalizedStrings.StringTable.Get(678); break; }
+						if (!UInt16.TryParse(tokens[i], out usha[i])) { ErrMsg = LocalizedStrings.StringTable.Get(678); break; }
 					o = usha;
 					break;
 				case DataType.Int32:
-					tokens = e.Split(',');
+					tokens = text.Split(',');
 					Int32[] inta = new Int32[tokens.Length];
 					for (int i = 0; i < tokens.Length; i++)
-						if (Int32.TryParse(tokens[i], out inta[i])) inta[i] = inta[i];
-						else { ErrMsg = LocalizedStrings.StringTable.Get(708) + e; break; }
+						if (!Int32.TryParse(tokens[i], out inta[i])) { ErrMsg = LocalizedStrings.StringTable.Get(708) + text; break; }
 					o = inta;
 					break;
 				case DataType.UInt32:
-					tokens = e.Split(',');
+					tokens = text.Split(',');
 					UInt32[] uinta = new UInt32[tokens.Length];
 					for (int i = 0; i < tokens.Length; i++)
-						if (UInt32.TryParse(tokens[i], out uinta[i])) uinta[i] = uinta[i];
-						else { ErrMsg = LocalizedStrings.StringTable.Get(728) + e; break; }
+						if (!UInt32.TryParse(tokens[i], out uinta[i])) { ErrMsg = LocalizedStrings.StringTable.Get(728) + text; break; }
 					o = uinta;
 					break;
 				case DataType.Float:
-					tokens = e.Split(',');
+					tokens = text.Split(',');
 					float[] fa = new float[tokens.Length];
 					for (int i = 0; i < tokens.Length; i++)
-						if (Single.TryParse(tokens[i], out fa[i])) fa[i] = fa[i];
-						else { ErrMsg = LocalizedStrings.StringTable.Get(748) + e; break; }
+						if (!Single.TryParse(tokens[i], out fa[i])) { ErrMsg = LocalizedStrings.StringTable.Get(748) + text; break; }
 					o = fa;
 					break;
 				case DataType.Double:
-					tokens = e.Split(',');
+					tokens = text.Split(',');
 					double[] da = new double[tokens.Length];
 					for (int i = 0; i < tokens.Length; i++)
-						if (Double.TryParse(tokens[i], out da[i])) da[i] = da[i];
-						else { ErrMsg = LocalizedStrings.StringTable.Get(770) + e; break; }
+						if (!Double.TryParse(tokens[i], out da[i])) { ErrMsg = LocalizedStrings.StringTable.Get(770) + text; break; }
 					o = da;
 					break;
 				// Text longer than Size is cut to Size characters, so Size 0 always stores an
 				// empty string.
 				case DataType.String:
-					o = e.Length > Size ? e.Substring(0, Size) : e;
+					o = text.Length > Size ? text.Substring(0, Size) : text;
 					break;
 			}
 

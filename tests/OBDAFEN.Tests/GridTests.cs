@@ -58,7 +58,7 @@ namespace OBDAFEN.Tests
                 Assert.True(grid[2, 5].Editor.EnableEdit);
                 // A numeric key that is no ASCII digit is refused.
                 var key = new KeyPressEventArgs('１');
-                Ui.Call(ve, "IchbinSize", null, key);
+                Ui.Call(ve, "OnSizeKeyPressed", null, key);
                 Assert.True(key.Handled);
 
                 Ui.Get<Button>(ve, "btnNew").PerformClick();
@@ -83,7 +83,7 @@ namespace OBDAFEN.Tests
                 };
                 ve.BeginInvoke(closeMessage);
                 Ui.Get<Button>(ve, "btnSave").PerformClick();
-                Ui.Get<Button>(ve, "btnDelAll").PerformClick();
+                Ui.Get<Button>(ve, "btnCancel").PerformClick();
                 Assert.Equal(DialogResult.Cancel, ve.DialogResult);
                 Assert.Equal(new[] { "Temp", "Label", "Lamp" }, vars.Keys);
                 Assert.Same(lamp, vars["Lamp"]);

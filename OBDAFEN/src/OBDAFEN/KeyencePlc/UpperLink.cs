@@ -405,7 +405,7 @@ namespace OBDAFEN.KeyencePlc
             if (data.Length > 0) {
                 string[] vals = data.Split(' ');
                 for (int i = 0; i < vals.Length; i++) {
-                    rv[i] = (uint)(resp == LocalizedStrings.StringTable.Get(204) ? Convert.ToUInt32(vals[i]) : 0);
+                    rv[i] = resp == LocalizedStrings.StringTable.Get(204) ? Convert.ToUInt32(vals[i]) : 0;
                 }
             }
             objvals = rv;

@@ -8,7 +8,6 @@ using DevAge.Drawing.VisualElements;    // for border
 using SourceGrid.Cells;
 using SourceGrid.Cells.Editors;
 using SourceGrid;
-using System.Linq;              //  for array toarray
 
 namespace OBDAFEN.KeyencePlc
 {
@@ -36,8 +35,8 @@ namespace OBDAFEN.KeyencePlc
             _Variables = vars;
             txtSize.MinimumValue = 0;
             txtSize.MaximumValue = nMaxCH;
-            txtSize.KeyPress += new KeyPressEventHandler(IchbinSize);
-            cmbDevice.StandardValues = (DeviceTypes.ToArray());
+            txtSize.KeyPress += new KeyPressEventHandler(OnSizeKeyPressed);
+            cmbDevice.StandardValues = DeviceTypes;
             // DropDownList below stops free text, so a Device can only be one of DeviceTypes.
             cmbDevice.EditableMode = EditableMode.DoubleClick | EditableMode.SingleClick | EditableMode.AnyKey | EditableMode.Focus;
             cmbDevice.Control.DropDownStyle = ComboBoxStyle.DropDownList;
@@ -326,7 +325,7 @@ namespace OBDAFEN.KeyencePlc
         {
             this.splitContainer1 = new System.Windows.Forms.SplitContainer();
             this.btnSave = new System.Windows.Forms.Button();
-            this.btnDelAll = new System.Windows.Forms.Button();
+            this.btnCancel = new System.Windows.Forms.Button();
             this.btnNew = new System.Windows.Forms.Button();
             this.btnDel = new System.Windows.Forms.Button();
             this.grdVariableList = new SourceGrid.Grid();
@@ -352,7 +351,7 @@ namespace OBDAFEN.KeyencePlc
             // splitContainer1.Panel2
             // 
             this.splitContainer1.Panel2.Controls.Add(this.btnSave);
-            this.splitContainer1.Panel2.Controls.Add(this.btnDelAll);
+            this.splitContainer1.Panel2.Controls.Add(this.btnCancel);
             this.splitContainer1.Panel2.Controls.Add(this.btnNew);
             this.splitContainer1.Panel2.Controls.Add(this.btnDel);
             this.splitContainer1.Size = new System.Drawing.Size(711, 380);
@@ -371,17 +370,17 @@ namespace OBDAFEN.KeyencePlc
             this.btnSave.Text = "Save";
             this.btnSave.Click += new System.EventHandler(this.OnSaveClicked);
             // 
-            // btnDelAll
+            // btnCancel
             // 
-            this.btnDelAll.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            this.btnCancel.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left)));
-            this.btnDelAll.FlatStyle = System.Windows.Forms.FlatStyle.System;
-            this.btnDelAll.Location = new System.Drawing.Point(446, 17);
-            this.btnDelAll.Name = "btnDelAll";
-            this.btnDelAll.Size = new System.Drawing.Size(89, 35);
-            this.btnDelAll.TabIndex = 6;
-            this.btnDelAll.Text = "Cancel";
-            this.btnDelAll.Click += new System.EventHandler(this.OnCancelClicked);
+            this.btnCancel.FlatStyle = System.Windows.Forms.FlatStyle.System;
+            this.btnCancel.Location = new System.Drawing.Point(446, 17);
+            this.btnCancel.Name = "btnCancel";
+            this.btnCancel.Size = new System.Drawing.Size(89, 35);
+            this.btnCancel.TabIndex = 6;
+            this.btnCancel.Text = "Cancel";
+            this.btnCancel.Click += new System.EventHandler(this.OnCancelClicked);
             // 
             // btnNew
             // 
@@ -446,17 +445,17 @@ namespace OBDAFEN.KeyencePlc
         /// Accepts only digits and Backspace. A digit is refused when the text with it appended
         /// would exceed 65535; for example, "6553" followed by "6" gives 65536 and is rejected.
         /// </summary>
-        private void IchbinSize(object s, KeyPressEventArgs e)
+        private void OnSizeKeyPressed(object s, KeyPressEventArgs e)
         {
             string sValue = txtSize.Control.Text;
-            bool bKill = Char.IsNumber(e.KeyChar);
+            bool bAccept = Char.IsNumber(e.KeyChar);
             int n;
             // A numeric character that is not an ASCII digit, such as a full-width one, does not
             // parse and is refused.
-            if (bKill)
-                bKill = int.TryParse(sValue + e.KeyChar.ToString(), out n) && n <= 65535;
+            if (bAccept)
+                bAccept = int.TryParse(sValue + e.KeyChar.ToString(), out n) && n <= 65535;
 
-            e.Handled = !((e.KeyChar == (char)Keys.Back) | bKill);
+            e.Handled = !((e.KeyChar == (char)Keys.Back) | bAccept);
         }
         #endregion
         #endregion
@@ -464,7 +463,7 @@ namespace OBDAFEN.KeyencePlc
         private System.ComponentModel.IContainer _components = null;
         private System.Windows.Forms.SplitContainer splitContainer1;
         private System.Windows.Forms.Button btnSave;
-        private System.Windows.Forms.Button btnDelAll;
+        private System.Windows.Forms.Button btnCancel;
         private System.Windows.Forms.Button btnNew;
         private System.Windows.Forms.Button btnDel;
         private SourceGrid.Grid grdVariableList;

@@ -26,7 +26,7 @@ namespace OBDAFEN.KeyencePlc
 	[ProvideToolboxControl("OBDAFEN Controls", false)]
 	public class vmKeyenceClient : UserControl
 	{
-		[Serializable]public delegate void TcpIpEventHandler<TcpIpNotifyEventArgs>(vmKeyenceClient sender, TcpIpNotifyEventArgs e) where TcpIpNotifyEventArgs : EventArgs;
+		[Serializable]public delegate void TcpIpEventHandler<TEventArgs>(vmKeyenceClient sender, TEventArgs e) where TEventArgs : EventArgs;
 		public delegate void vmPlcEventHandler<TEventArgs>(vmKeyenceClient sender, TEventArgs e)where TEventArgs:EventArgs;
 		public event vmPlcEventHandler<DataChangedEventArgs> OnDataChanged;
 
@@ -171,9 +171,9 @@ namespace OBDAFEN.KeyencePlc
 								chkShowHex.Checked=value;
 								for(int i=1;i< variableGrid.Rows.Count; i++){
 									if (value)
-										variableGrid[i,2].Value=(vmPubVarFuncs.StringValuesToHexString(variableGrid[i,2].Value.ToString()));
+										variableGrid[i,2].Value=vmPubVarFuncs.StringValuesToHexString(variableGrid[i,2].Value.ToString());
 									else
-										variableGrid[i,2].Value=(vmPubVarFuncs.HexStringValuesToString(variableGrid[i,2].Value.ToString()));
+										variableGrid[i,2].Value=vmPubVarFuncs.HexStringValuesToString(variableGrid[i,2].Value.ToString());
 								}
 							}
 						}));
@@ -261,7 +261,7 @@ namespace OBDAFEN.KeyencePlc
 				if (IsHandleCreated)BeginInvoke(new Action(UpdateAutoRecoverCheck));
 			}
 		}
-		CancellationTokenSource cancelTokenSource3 = new CancellationTokenSource();
+		CancellationTokenSource ctsMonitoring = new CancellationTokenSource();
 		Thread MonitoringThread = null;
 		int _intervalping = 3000;//超时时间
 		CancellationTokenSource ctsCheckChannel = new CancellationTokenSource();
@@ -438,7 +438,7 @@ namespace OBDAFEN.KeyencePlc
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing) {
-				StopToMonitring();//必须先结束socket courrier线程。因为它会阻塞socket.
+				StopMonitoring();//必须先结束socket courrier线程。因为它会阻塞socket.
 				vmPubVarFuncs.CloseUsbDog();
 			}
 			if (disposing && components != null)
@@ -518,8 +518,7 @@ namespace OBDAFEN.KeyencePlc
 			string strRespData = respData;
 			if (_showtransInHex) strRespData =vmPubVarFuncs.StringToHexString(respData,true);
 			
-			var q = "recv<=" + strRespData;
-			AddLog(q);
+			AddLog("recv<=" + strRespData);
 			lock (respmsglockobj){
 				// Only the text before the first CR is kept. For example, a reply "00\r\n" is
 				// stored as "00".
@@ -648,7 +647,7 @@ namespace OBDAFEN.KeyencePlc
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		void Searchforserver(object sender, EventArgs e)
+		void btnConnect_Click(object sender, EventArgs e)
 		{
 			this.Cursor = Cursors.WaitCursor;
 			// The button text doubles as the connection state.
@@ -708,8 +707,8 @@ namespace OBDAFEN.KeyencePlc
 		
 		private void btnActivate_Click(object sender, EventArgs e)
 		{
-			OBDAFEN.ActivationControls.ActivationForm k = new OBDAFEN.ActivationControls.ActivationForm();
-			k.ShowDialog();
+			OBDAFEN.ActivationControls.ActivationForm activationForm = new OBDAFEN.ActivationControls.ActivationForm();
+			activationForm.ShowDialog();
 		}
 		private void chkAutoRecover_CheckedChanged(object sender, EventArgs e) =>	_ar=chkAutoRecover.Checked;
 
@@ -751,7 +750,7 @@ namespace OBDAFEN.KeyencePlc
 				lblStatus.Text = "Connection is operational";
 				tabTest.Refresh();
 			}
-			bool w= _showlog;
+			bool showlog= _showlog;
 			// Logging is forced on so the licensing message is always shown. The user setting is
 			// restored afterwards.
 			_showlog=true;
@@ -777,7 +776,7 @@ namespace OBDAFEN.KeyencePlc
 					btnActivate.Text="临时授权（无次数限制）";
 					break;
 			}
-			_showlog= w;
+			_showlog= showlog;
 		}
 		/// <summary>
 		/// 初始化表格
@@ -793,9 +792,8 @@ namespace OBDAFEN.KeyencePlc
 			DevAge.Drawing.RectangleBorder headBorder = new DevAge.Drawing.RectangleBorder(new DevAge.Drawing.BorderLine(Color.DarkGreen), new DevAge.Drawing.BorderLine(Color.DarkGreen));
 			DevAge.Drawing.VisualElements.ColumnHeader hback = new DevAge.Drawing.VisualElements.ColumnHeader();
 			hback.Border =headBorder;
-			hback.BackColor =(Color.ForestGreen);
+			hback.BackColor =Color.ForestGreen;
 			hback.BackgroundColorStyle = DevAge.Drawing.BackgroundColorStyle.Linear;
-			SourceGrid.Cells.Views.ColumnHeader h= new SourceGrid.Cells.Views.ColumnHeader();
 									
 			variableGrid.Rows.Insert(0);
 			var headView = new SourceGrid.Cells.Views.ColumnHeader();
@@ -829,7 +827,7 @@ namespace OBDAFEN.KeyencePlc
 		/// <summary>
 		/// 清空表格内容
 		/// </summary>
-		void cltdRow()
+		void clearSrcGrid()
 		{
 			int n = variableGrid.RowsCount;
 			// Row 0 is the header, so a count of 1 means there is nothing to clear.
@@ -845,8 +843,8 @@ namespace OBDAFEN.KeyencePlc
 		/// </summary>
 		void refreshSrcGrid()
 		{
-			cltdRow();
-			VariableSelectionController aga=new VariableSelectionController(this);
+			clearSrcGrid();
+			VariableSelectionController selectionController=new VariableSelectionController(this);
 			foreach (var j in _vars)
 			{
 				var row = variableGrid.RowsCount;
@@ -854,7 +852,7 @@ namespace OBDAFEN.KeyencePlc
 				var v = j.Value;
 				variableGrid[row,0] = new SourceGrid.Cells.Cell("",typeof(string));
 				variableGrid[row,0].Value=v.Name;
-				variableGrid[row,0].AddController(aga);
+				variableGrid[row,0].AddController(selectionController);
 				variableGrid[row,0].AddController(cellContextMenu);
 
 				variableGrid[row, 1] = new SourceGrid.Cells.Cell("",typeof(string));
@@ -871,12 +869,12 @@ namespace OBDAFEN.KeyencePlc
 						variableGrid[row, 1].Value =v.Device +v.StartAddr.ToString();
 						break;
 				}
-				variableGrid[row,1].AddController(aga);
+				variableGrid[row,1].AddController(selectionController);
 				variableGrid[row,1].AddController(cellContextMenu);
 
 				variableGrid[row,2] = new SourceGrid.Cells.Cell("",typeof(string));
 				variableGrid[row,2].Editor.EnableEdit=false;
-				variableGrid[row,2].AddController(aga);
+				variableGrid[row,2].AddController(selectionController);
 				variableGrid[row,2].AddController(cellContextMenu);
 			}	
 			// The button text follows the current link state.
@@ -897,17 +895,14 @@ namespace OBDAFEN.KeyencePlc
 			// Simulation skips it.
 			if (!Simulate) if (!Ping(out timeused)) return false;
 			if (IsConnected) return true;
-			string srvip=IpAddr;
-			int srvport=PortNum;
 			OnReceived = tcpclient_Received;
-			int rs=_idletime, r=_connretries, n=10;
 			// A client left from a failed connect or a dropped link is closed before it is replaced.
 			if (_tcpclient != null) _tcpclient.Close();
-			_tcpclient = new TcpClient(OnReceived,"TCPCLIENT", rs, r, n, rs, 5, 131072, 131072);
+			_tcpclient = new TcpClient(OnReceived,"TCPCLIENT", _idletime, _connretries, 10, _idletime, 5, 131072, 131072);
 			AttachChannelEvents(_tcpclient);
 			// In simulation Connect is never called. A non-null client alone makes IsConnected
 			// true.
-			if (Simulate || _tcpclient.Connect(srvip, srvport)) {
+			if (Simulate || _tcpclient.Connect(IpAddr, PortNum)) {
 				// A polling thread left from a dropped link is ended first. A fresh token source is
 				// needed because the previous Stop may have cancelled the old one, which would end
 				// the new thread at once.
@@ -964,7 +959,7 @@ namespace OBDAFEN.KeyencePlc
 		/// <summary>
 		/// (强制)关闭连接
 		/// </summary>
-		void StopToMonitring()
+		void StopMonitoring()
 		{
 			// Each thread is waited for itself: the end event they share may have gone to a Stop
 			// running on the monitor thread.
@@ -975,7 +970,7 @@ namespace OBDAFEN.KeyencePlc
 			}
 			if (MonitoringThread!=null && MonitoringThread.IsAlive)
 			{
-				cancelTokenSource3.Cancel();
+				ctsMonitoring.Cancel();
 				MonitoringThread.Join();
 			}
 			if (!Simulate && _tcpclient!=null)_tcpclient.Close();
@@ -1096,7 +1091,6 @@ namespace OBDAFEN.KeyencePlc
 				var s = cfg.GetKeys();
 				foreach (string k in s) {
 					var s2 = cfg.Get(k);
-					var s1 = s2.Split(',');
 					_vars.Add(k, new Variable(s2));
 				}
 			} catch (Exception ex) {
@@ -1132,8 +1126,7 @@ namespace OBDAFEN.KeyencePlc
 			
 			cfg = configSource.AddConfig("Variables");
 			foreach (var kvp in _vars) {
-				var key = kvp.Key;
-				cfg.Set(key, kvp.Value.ToString());
+				cfg.Set(kvp.Key, kvp.Value.ToString());
 			}
 			configSource.Save(setupfilename);
 		}
@@ -1387,8 +1380,7 @@ namespace OBDAFEN.KeyencePlc
 				// end this wait.
 				evRespMsg.Reset();//之前的信号清空
 				_tcpclient.Send(s);
-				string q = "send=>" + s;
-				AddLog(q);//记录发送的内容.
+				AddLog("send=>" + s);//记录发送的内容.
 				// On timeout this returns null, so callers must handle null as well as a reply
 				// string.
 				if (!evRespMsg.WaitOne(_waittime)) {
@@ -1412,7 +1404,7 @@ namespace OBDAFEN.KeyencePlc
 				// is 60 sleeps, about 3 s.
 				int cnt = this._intervalping / 50;
 				while (true) {
-					if (cancelTokenSource3.Token.IsCancellationRequested) break;
+					if (ctsMonitoring.Token.IsCancellationRequested) break;
 					Thread.Sleep(50);
 					cnt--;
 					if (cnt >0) continue;
@@ -1931,7 +1923,7 @@ namespace OBDAFEN.KeyencePlc
 			this.btnConnect.TabIndex = 3;
 			this.btnConnect.Text = "Connect";
 			this.btnConnect.UseVisualStyleBackColor = true;
-			this.btnConnect.Click += new System.EventHandler(this.Searchforserver);
+			this.btnConnect.Click += new System.EventHandler(this.btnConnect_Click);
 			// 
 			// tabLog
 			// 

@@ -906,7 +906,7 @@ namespace OBDAFEN.KeyencePlc
 				// A polling thread left from a dropped link is ended first. A fresh token source is
 				// needed because the previous Stop may have cancelled the old one, which would end
 				// the new thread at once.
-				if (thCheckChannel != null && thCheckChannel.IsAlive) { ctsCheckChannel.Cancel(); thCheckChannel.Join(); }
+				EndPolling();
 				ctsCheckChannel.Dispose();
 				ctsCheckChannel = new CancellationTokenSource();
 				thCheckChannel = new Thread(StartChannel);
@@ -957,17 +957,24 @@ namespace OBDAFEN.KeyencePlc
 		}
 				
 		/// <summary>
+		/// Cancels the polling thread, if one runs, and waits for it to end.
+		/// </summary>
+		void EndPolling()
+		{
+			if (thCheckChannel!=null && thCheckChannel.IsAlive)
+			{
+				ctsCheckChannel.Cancel();
+				thCheckChannel.Join();
+			}
+		}
+		/// <summary>
 		/// (强制)关闭连接
 		/// </summary>
 		void StopMonitoring()
 		{
 			// Each thread is waited for itself: the end event they share may have gone to a Stop
 			// running on the monitor thread.
-			if (thCheckChannel!=null && thCheckChannel.IsAlive)
-			{
-				ctsCheckChannel.Cancel();
-				thCheckChannel.Join();
-			}
+			EndPolling();
 			if (MonitoringThread!=null && MonitoringThread.IsAlive)
 			{
 				ctsMonitoring.Cancel();
